@@ -1,0 +1,10 @@
+namespace NormeRex.Desktop.Notifications
+{
+    public enum NotificationAlignment
+    {
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight
+    }
+}

@@ -1,0 +1,11 @@
+namespace NormeRex.Desktop.Notifications
+{
+    public enum NotificationType
+    {
+        Information,
+        Warning,
+        Error,
+        Note,
+        Success
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using FolderPoll.Core;
+
+namespace FolderPoll.Manager.Converters
+{
+    internal class ProtocolNameExtractionMethodToStringConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var protocolNameExtractionMethod = value as ProtocolNameExtractionMethod?;
+            if (protocolNameExtractionMethod == null)
+            {
+                return string.Empty;
+            }
+
+            switch (protocolNameExtractionMethod.Value)
+            {
+                case ProtocolNameExtractionMethod.UseKaleidoProtocolName:
+                    return "Kaleido [ProtocolName]";
+
+                case ProtocolNameExtractionMethod.UseFilenameOfNewFile:
+                    return "Filename of new file";
+
+                case ProtocolNameExtractionMethod.RegularExpression:
+                    return "Regular Expression";
+
+                default: return null;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion IValueConverter Members
+    }
+
+    internal class XPathProtocolNameExtractionMethodConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var protocolNameExtractionMethod = value as ExtractProtocolNameXPathMethod?;
+            if (protocolNameExtractionMethod == null)
+            {
+                return string.Empty;
+            }
+
+            switch (protocolNameExtractionMethod.Value)
+            {
+                case ExtractProtocolNameXPathMethod.UseKaleidoProtocolName:
+                    return "Kaleido Protocol Name";
+
+                case ExtractProtocolNameXPathMethod.UseXPath:
+                    return "XPath (Main filename)";
+
+                default: return null;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion IValueConverter Members
+    }
+}

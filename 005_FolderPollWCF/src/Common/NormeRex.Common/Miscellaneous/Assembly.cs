@@ -1,0 +1,11 @@
+using System;
+
+namespace FolderPoll.Support
+{
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}
