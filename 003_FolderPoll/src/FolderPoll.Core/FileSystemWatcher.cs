@@ -18,7 +18,7 @@ namespace FolderPoll.Core
         private static readonly object           SyncRoot = new object();
         private readonly        ILogWriter       _logWriter;
         private readonly        IDiskOperationsManager _diskOperationsManager;
-        private readonly        FolderPoll.Core.Impersonation.ImpersonationProcessorBase _impersonationProcessor;
+        private readonly        Impersonation.ImpersonationProcessorBase _impersonationProcessor;
         private readonly        IDelayManager _delayManager;
         private                 System.IO.FileSystemWatcher _watcher;
         private                 Timer  _folderExistenceTimer;
@@ -34,7 +34,7 @@ namespace FolderPoll.Core
         /// <param name="delayManager">The delay manager.</param>
         public FileSystemWatcher([NotNull] ILogWriter       logWriter,
                                  [NotNull] IDiskOperationsManager diskOperationsManager,
-                                 [NotNull] FolderPoll.Core.Impersonation.ImpersonationProcessorBase impersonationProcessor,
+                                 [NotNull] Impersonation.ImpersonationProcessorBase impersonationProcessor,
                                  [NotNull] IDelayManager         delayManager)
         {
             _logWriter  = logWriter;
@@ -59,7 +59,7 @@ namespace FolderPoll.Core
             }
         }
 
-        public FolderPoll.Core.Impersonation.ImpersonationProcessorBase ImpersonationProcessor
+        public Impersonation.ImpersonationProcessorBase ImpersonationProcessor
         {
             get
             {

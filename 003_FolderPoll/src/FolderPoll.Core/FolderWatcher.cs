@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using NormeRex.PlugIns;
-using NormeRex.PlugIns.PlugInOperations;
 using Unity;
 
 namespace FolderPoll.Core

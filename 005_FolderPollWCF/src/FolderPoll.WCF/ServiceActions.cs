@@ -67,7 +67,7 @@ namespace FolderPoll.WCF
 		public static ServiceStatus GetServiceStatus(this IFolderPollContract contract)
 		{
 			return contract.GetIsServiceRunning()
-				? ServiceStatus.Started
+				? ServiceStatus.Running
 				: ServiceStatus.Stopped;
 		}
 	}

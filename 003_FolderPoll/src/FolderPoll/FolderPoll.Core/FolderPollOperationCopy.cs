@@ -26,7 +26,7 @@ namespace FolderPoll.Core
             ServiceLogger.Write.InfoFormat("Before ExecuteOperation-Copy({0}, {1}, {2}, {3})", filePath, Poll?.NewFile?.Copy?.TargetFolder, Poll?.NewFile?.Copy?.FileConflict, Poll?.NewFile?.Copy?.Secure);
             try
             {
-                return HandleFileOperation(filePath, Poll.NewFile.Copy.TargetFolder, Poll.NewFile.Copy.FileConflict, Poll.NewFile.Copy.Secure);
+                return HandleFileOperation(filePath, Poll.NewFile.Copy.TargetFolder, Poll.NewFile.Copy.FileConflict, Poll.NewFile.Copy.Secure, false);
             }
             finally
             {

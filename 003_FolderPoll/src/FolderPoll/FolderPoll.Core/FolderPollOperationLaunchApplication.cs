@@ -1,4 +1,5 @@
 using System;
+using NormeRex.Desktop.Licensing.Common;
 
 namespace FolderPoll.Core
 {

@@ -160,7 +160,7 @@ namespace FolderPoll.Core
                     ServiceLogger.Write.InfoFormat($"After ExecuteOperation {operation}; Failed: {flag}");
 
                     RaiseOperationCompleted(operation.Type, filePath, 
-                        flag ? PollingOperationResultEventArgs.OperationResult.Failed : PollingOperationResultEventArgs.OperationResult.Success);
+                        flag ? PollingOperationResultEventArgs.OperationResult.Failed : PollingOperationResultEventArgs.OperationResult.Succeeded);
                 }
             }
 

@@ -1,6 +1,6 @@
 using System;
 using NormeRex.Common;
-using NormeRex.Desktop.Licensing;
+using NormeRex.Desktop.Licensing.Common;
 
 namespace FolderPoll.Core.Impersonation
 {
