@@ -104,6 +104,12 @@ namespace FolderPoll.Core
             _callback  = callback;
             _delayedOperations             = new OneTimeDelayOperationSet<string>(_callback, DelayManager.Inertia);
             InitializeFolderExistenceTimer();
+            if(_folderExistenceTimer != null && !FolderExists())
+            {
+                Log("\"" + _poll.Folder + "\" folder does not exist. The folder watcher will be initialized as soon as the watched folder appears", true);
+                _folderExistenceTimer.Start();
+                return;
+            }
             AttachWatcher();
         }
 
