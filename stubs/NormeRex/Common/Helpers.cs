@@ -5,17 +5,12 @@ using Microsoft.Win32;
 
 namespace NormeRex.Common
 {
-    /// <summary>Reads and writes registry values by their full key path.</summary>
+    /// <summary>Reads registry values by their full key path.</summary>
     public static class RegistryHelper
     {
         public static object GetRegistryValueEx(string keyPath, string valueName, object defaultValue)
         {
             return Registry.GetValue(keyPath, valueName, defaultValue) ?? defaultValue;
-        }
-
-        public static void SetValue(string keyPath, string valueName, object value, RegistryValueKind kind)
-        {
-            Registry.SetValue(keyPath, valueName, value, kind);
         }
     }
 
