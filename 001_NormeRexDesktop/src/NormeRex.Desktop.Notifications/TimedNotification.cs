@@ -1,4 +1,5 @@
 using System;
+using NormeRex.Desktop.Notifications;
 using NormeRex.PlugIns.Notifications;
 using System.Timers;
 

@@ -1,4 +1,5 @@
 using System;
+using NormeRex.PlugIns.Notifications;
 
 namespace NormeRex.Desktop.Notifications
 {
@@ -6,17 +7,16 @@ namespace NormeRex.Desktop.Notifications
     {
         NotificationOptions DefaultOptions { get; }
 
-        void Show(
+        IDisposable Show(
             string content,
             string header = "NormeRex",
             NotificationType type = NotificationType.Information,
             NotificationOptions overrideOptions = null);
 
-        NotificationController ShowPuppet(
+        INotificationController ShowPuppet(
             string content,
             string header = "NormeRex",
             NotificationType type = NotificationType.Information,
-            NotificationOptions overrideOptions = null,
-            Func<PopupWindowBase> customWindowFactory = null);
+            NotificationOptions overrideOptions = null);
     }
 }

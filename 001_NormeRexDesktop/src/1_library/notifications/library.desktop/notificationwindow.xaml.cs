@@ -10,6 +10,7 @@ namespace App.Notifications
     using System.Windows.Input;
     using System.Windows.Media;
     using System.Windows.Media.Animation;
+    using NormeRex.Desktop.Notifications;
     using NormeRex.PlugIns.Notifications;
 
     /// <summary>
@@ -145,7 +146,7 @@ namespace App.Notifications
         private void SetStyle(NotificationType type)
         {
             var color =
-                type == NotificationType.Notification ? Color.FromRgb(168, 216, 254) :
+                type == NotificationType.Information ? Color.FromRgb(168, 216, 254) :
                 type == NotificationType.Success ? Color.FromRgb(254, 254, 168) :
                 type == NotificationType.Warning ? Color.FromRgb(254, 178, 168) :
                 Colors.White;
@@ -227,7 +228,7 @@ namespace App.Notifications
 
             this.IsClosing = true;
 
-            if (!this.IsMouseOver)
+            if (!(bool)this.InvokeCore(new Func<bool>(() => this.IsMouseOver))!)
             {
                 await this.CloseAnimateAsync();
             }
