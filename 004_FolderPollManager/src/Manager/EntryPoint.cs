@@ -5,6 +5,7 @@ using NormeRex.Common;
 using NormeRex.Common.Desktop.Configuration;
 using NormeRex.Desktop.Licensing.Common;
 using NormeRex.Desktop.Notifications;
+using NormeRex.PlugIns.Notifications;
 using Unity;
 using System;
 using System.Linq;
@@ -65,10 +66,10 @@ namespace FolderPoll.Manager
 
                 if (commandLineArgs.StartService)
                 {
-                    var configLocation = PollService.GetServiceConfigLocation();
+                    var configLocation = PollService.GetConfigurationFilePath();
                     if (string.IsNullOrEmpty(configLocation))
                     {
-                        configLocation = PollService.DefaultConfigLocation;
+                        configLocation = PollService.DefaultConfigurationPath;
                         PollService.InstallService();
                     }
 
@@ -94,7 +95,7 @@ namespace FolderPoll.Manager
                 }
 
                 // Launch application window
-                var Application = new App { Container = Container };
+                var Application = new CastHelpers.App { Container = Container };
                 Application.InitializeComponent();
                 var Result = Application.Run();
 
@@ -306,7 +307,7 @@ namespace FolderPoll.Manager
         }
 
         private static bool TryStopService(
-            NotificationController notification = null)
+            INotificationController notification = null)
         {
             if (PollService.GetCurrentServiceStatus() == ServiceStatus.Running)
             {
@@ -322,7 +323,7 @@ namespace FolderPoll.Manager
                     {
                         NotificationService.Show(
                             "The polling service was stopped.",
-                            "Northwind Lab", NotificationType.Info);
+                            "Northwind Lab", NotificationType.Information);
                     }
                 }
                 catch (Exception e)
@@ -353,7 +354,7 @@ namespace FolderPoll.Manager
         private static Core.FolderPoll TryReadCurrentConfig(
             out string configLocation)
         {
-            configLocation = PollService.GetServiceConfigLocation();
+            configLocation = PollService.GetConfigurationFilePath();
 
             Core.FolderPoll configData = null;
             if (System.IO.File.Exists(configLocation))
@@ -363,7 +364,7 @@ namespace FolderPoll.Manager
             else if (!System.IO.Path.IsPathRooted(configLocation))
             {
                 Logger.Write.Info("Config file was not found. A new empty config will be created in a default location.");
-                configLocation = PollService.DefaultConfigLocation;
+                configLocation = PollService.DefaultConfigurationPath;
             }
 
             if (configData == null)
@@ -380,7 +381,7 @@ namespace FolderPoll.Manager
 
         private static Core.FolderPoll TryDeserializeConfigSnippet(
             string filePath,
-            NotificationController notification)
+            INotificationController notification)
         {
             if (!System.IO.File.Exists(filePath))
             {

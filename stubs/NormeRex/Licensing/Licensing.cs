@@ -18,6 +18,8 @@ namespace NormeRex.Desktop.Licensing.Common
 
         bool HasFeatures { get; }
 
+        bool HasEnhancedSecurityFeature { get; }
+
         bool TryValidateBundledLicense(object owner, bool showUi, out ErrorType errorType, out string error);
 
         bool TryValidateFolderPollLicense(object owner, bool showUi, out string error);
@@ -35,6 +37,8 @@ namespace NormeRex.Desktop.Licensing.Common
         public bool IsBundledLicense => false;
 
         public bool HasFeatures => false;
+
+        public bool HasEnhancedSecurityFeature => false;
 
         public bool TryValidateBundledLicense(object owner, bool showUi, out ErrorType errorType, out string error)
         {

@@ -1,12 +1,15 @@
 using System;
 using System.IO;
+using NormeRex.Common;
 using System.Text;
 using System.Xml.Serialization;
+using FolderPoll.Core.Utilities;
 
 namespace FolderPoll.Core
 {
     /// <summary>
-    /// Reads and writes the FolderPoll configuration XML.
+    /// Reads and writes the FolderPoll configuration XML; the configuration file is encrypted while
+    /// <see cref="NormeRexFolderPollVariables.EncryptConfiguration" /> is on.
     /// </summary>
     public class FolderPollConfigSerializer
     {
@@ -19,12 +22,50 @@ namespace FolderPoll.Core
         {
             try
             {
-                return DeserializeFromString(File.ReadAllText(path, Encoding), out error);
+                var text = File.ReadAllText(path, Encoding);
+                return DeserializeFromString(NormeRexFolderPollVariables.EncryptConfiguration ? StringCipher.Decrypt(text, Encoding) : text, out error);
             }
             catch (Exception ex)
             {
                 error = $"The configuration file \"{path}\" cannot be read: {ex.Message}";
                 return null;
+            }
+        }
+
+        /// <summary>Reads a snippet: a plain configuration file whose polls are merged into the configuration.</summary>
+        public FolderPoll DeserializeSnippetFile(string path, out string error)
+        {
+            try
+            {
+                return DeserializeFromString(File.ReadAllText(path, Encoding), out error);
+            }
+            catch (Exception ex)
+            {
+                error = $"The snippet file \"{path}\" cannot be read: {ex.Message}";
+                return null;
+            }
+        }
+
+        public bool SerializeToFile(FolderPoll configuration, string path)
+        {
+            try
+            {
+                var utf8 = new UTF8Encoding(false);
+                using (var stream = new MemoryStream())
+                {
+                    using (var writer = new StreamWriter(stream, utf8))
+                    {
+                        Serializer.Serialize(writer, configuration);
+                    }
+                    var text = utf8.GetString(stream.ToArray());
+                    File.WriteAllText(path, NormeRexFolderPollVariables.EncryptConfiguration ? StringCipher.Encrypt(text, Encoding) : text, Encoding);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Write.Error($"The configuration file \"{path}\" cannot be written.", ex);
+                return false;
             }
         }
 

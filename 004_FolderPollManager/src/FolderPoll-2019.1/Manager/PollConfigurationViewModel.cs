@@ -7,6 +7,7 @@ using FolderPoll.Core;
 using FolderPoll.Core.Utilities;
 using Unity;
 using NormeRex.Desktop.Notifications;
+using NormeRex.Desktop.Licensing.Common;
 using FolderPoll.Manager.Data;
 using System.Collections.ObjectModel;
 
@@ -20,7 +21,7 @@ namespace CastHelpers
     private readonly NormeRex.Desktop.Notifications.INotificationService _notificationService;
     private readonly ApplicationService _pollServiceManager;
     private readonly FolderPoll.Manager.Data.FolderPollConfiguration _folderPollConfiguration;
-    private readonly FolderPoll.Core.ILicensingManager _licensingManager;
+    private readonly ILicensingManager _licensingManager;
     private const string EnableText = "Enable";
     private const string DisableText = "Disable";
     private const string ResumeHelpTip = "Resume selected poll";
@@ -200,7 +201,7 @@ namespace CastHelpers
         FolderPoll.Core.Utilities.NormeRexFolderPollVariables.EncryptConfiguration = value;
         try
         {
-          bool isServiceRunning = ((PollServiceManager.GetServiceStatus()) ==  ServiceStatus.Running);
+          bool isServiceRunning = ((PollServiceManager.GetCurrentServiceStatus()) ==  ServiceStatus.Running);
           if (isServiceRunning == true)
           {
             ServiceStatus serviceResult = PollServiceManager.StopService();
@@ -210,19 +211,17 @@ namespace CastHelpers
           if (isServiceRunning == true)
           { 
             if ((PollServiceManager.StartService(FolderPollConfiguration.Path)) != ServiceStatus.Running)
-              NotificationService.Show(text: "Failed to restart the service after configuration update.",
-                                       caption: "Folder Poll",
-                                       wasSeen: false,
-                                       type: NotificationType.Error);
+              NotificationService.Show("Failed to restart the service after configuration update.",
+                                       "Folder Poll",
+                                       NotificationType.Error);
           }
         }
         catch (Exception)
         {
           FolderPoll.Core.Utilities.NormeRexFolderPollVariables.EncryptConfiguration = !value;
-          NotificationService.Show(text: "Failed to apply the updated configuration. Please review the changes or contact your administrator.",
-                                   caption: "Folder Poll",
-                                   wasSeen: false,
-                                   type: NotificationType.Error);
+          NotificationService.Show("Failed to apply the updated configuration. Please review the changes or contact your administrator.",
+                                   "Folder Poll",
+                                   NotificationType.Error);
         }
       }
     }
@@ -298,6 +297,14 @@ namespace CastHelpers
           return SelectedPollViewModels.Count == 1;
         return true;
       }
+    }
+
+    /// <summary>
+    /// Gets whether the selected poll or polls can be removed.
+    /// </summary>
+    public bool IsDeletePollButtonEnabled
+    {
+      get { return SelectedPollViewModel != null || (SelectedPollViewModels != null && SelectedPollViewModels.Count > 0); }
     }
 
     public void UpdateDisplayNames()

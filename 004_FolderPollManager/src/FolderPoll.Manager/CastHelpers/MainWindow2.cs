@@ -220,7 +220,7 @@ namespace CastHelpers
         }
         
         private void ShowInfo(string message) {
-            this.ViewModel.NotificationService.Show(message, "Folder Poll", NormeRex.Desktop.Notifications.NotificationType.None, null);
+            this.ViewModel.NotificationService.Show(message, "Folder Poll", NormeRex.Desktop.Notifications.NotificationType.Information, null);
         }
         
         private void ShowError(string message) {
@@ -243,7 +243,7 @@ namespace CastHelpers
                 logMessage = " (including the log configuration settings)";
             }
             string serviceStopping = null;
-            if ((this.ViewModel.PollingServiceStatus != ServiceStatus.Started)) {
+            if ((this.ViewModel.PollingServiceStatus != ServiceStatus.Running)) {
                 serviceStopping = string.Empty;
             }
             else {

@@ -23,9 +23,9 @@ namespace FolderPoll.Manager.Converters
             {
                 case FolderPollPollImpersonateOn.Action:
                     return "Action (Copy | Move | Launch)";
-                case FolderPollPollImpersonateOn.AccessingFolder:
+                case FolderPollPollImpersonateOn.FolderPoll:
                     return "Accessing Folder to Poll";
-                case FolderPollPollImpersonateOn.ActionAndAccessingFolder:
+                case FolderPollPollImpersonateOn.Both:
                     return "Action and Accessing Folder to Poll";
                 default:
                     return null;

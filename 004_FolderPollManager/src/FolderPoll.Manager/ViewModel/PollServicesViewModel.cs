@@ -4,6 +4,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using NormeRex.Common;
 using NormeRex.Common.Desktop.Configuration;
+using NormeRex.Desktop.Licensing.Common;
 using NormeRex.Desktop.Notifications;
 using System;
 using System.Collections.Generic;
@@ -93,6 +94,35 @@ namespace CastHelpers
     ///     Represents the assembly version.
     /// </summary>
     private string assemblyVersion;
+
+    #endregion
+
+    #region Constructors
+
+    /// <summary>
+    ///     Initializes a new instance of the <see cref="PollServicesViewModel" /> class: its commands, the configuration
+    ///     shown in the XML tab, and the service status.
+    /// </summary>
+    /// <param name="container">The unity container.</param>
+    public PollServicesViewModel(IUnityContainer container)
+    {
+      this.container = container ?? throw new ArgumentNullException(nameof(container));
+
+      this.AddNewPollCommand = new RelayCommand(this.AddNewPollCommandExecute);
+      this.EditPollCommand = new RelayCommand(this.EditPollCommandExecute);
+      this.EnablePollCommand = new RelayCommand(this.EnablePollCommandExecute);
+      this.OpenLogFileCommand = new RelayCommand(this.OpenLogFileCommandExecute);
+      this.OpenLogSettingsCommand = new RelayCommand(this.OpenLogSettingsCommandExecute);
+      this.ReloadPollsFromFileCommand = new RelayCommand(this.ReloadPollsFromFileCommandExecute);
+      this.RemoveSelectedPollCommand = new RelayCommand(this.RemoveSelectedPollCommandExecute);
+      this.ShowLicensingDetailsCommand = new RelayCommand(this.ShowLicensingDetailsCommandExecute);
+      this.ShowHelpCommand = new RelayCommand(this.ShowHelpCommandExecute);
+
+      this.FolderPollConfiguration.ConfigurationChanged += this.PollConfigurationChanged;
+      this.xmlConfiguration = this.FolderPollConfiguration.ToString();
+      this.AssemblyVersion = GetAssemblyVersion();
+      this.PollingServiceStatus = this.PollServiceManager.GetCurrentServiceStatus();
+    }
 
     #endregion
 
@@ -452,7 +482,7 @@ namespace CastHelpers
         if (!this.HasValidFolderPaths())
         {
           validationMessage = "The service could not be started. One of the polls has an incorrect path";
-          this.PollServiceManager.Stop();
+          this.PollServiceManager.StopService();
           return false;
         }
 
@@ -466,7 +496,7 @@ namespace CastHelpers
           // check install service if it not exists
           if (this.PollingServiceStatus == FolderPoll.Core.ServiceStatus.NonInstalled)
           {
-            if (this.PollServiceManager.CreateHost() == FolderPoll.Core.ServiceStatus.NonInstalled)
+            if (this.PollServiceManager.InstallService() == FolderPoll.Core.ServiceStatus.NonInstalled)
             {
               validationMessage =
                   "The service host could not be initialized. Please contact administrator for further assistance.";
@@ -474,7 +504,7 @@ namespace CastHelpers
             }
           }
 
-          var result = this.PollServiceManager.Start(this.FolderPollConfiguration.Path);
+          var result = this.PollServiceManager.StartService(this.FolderPollConfiguration.Path);
           if (result != FolderPoll.Core.ServiceStatus.Running)
           {
             var pollModelList = this.FolderPollViewModel.PollModels.ToList();
@@ -493,7 +523,7 @@ namespace CastHelpers
         }
         else
         {
-          var result = this.PollServiceManager.Stop();
+          var result = this.PollServiceManager.StopService();
         }
 
         return true;
@@ -505,7 +535,7 @@ namespace CastHelpers
       }
       finally
       {
-        this.PollingServiceStatus = this.PollServiceManager.GetStatus();
+        this.PollingServiceStatus = this.PollServiceManager.GetCurrentServiceStatus();
 
         // update the controls
         this.UpdateControlsState();
@@ -574,7 +604,7 @@ namespace CastHelpers
           var isStarted = this.PollingServiceStatus == FolderPoll.Core.ServiceStatus.Running;
           if (isStarted)
           {
-            this.PollServiceManager.Stop();
+            this.PollServiceManager.StopService();
           }
 
           this.FolderPollConfiguration.SubmitChanges();
@@ -600,7 +630,7 @@ namespace CastHelpers
           {
             this.StartStopPollingService(true);
 
-            var result = this.PollServiceManager.Start(this.FolderPollConfiguration.Path);
+            var result = this.PollServiceManager.StartService(this.FolderPollConfiguration.Path);
             if (result != FolderPoll.Core.ServiceStatus.Running)
             {
               validationMessage = "Failed to restart the service after configuration update.";
@@ -626,7 +656,7 @@ namespace CastHelpers
       }
       finally
       {
-        this.PollingServiceStatus = this.PollServiceManager.GetStatus();
+        this.PollingServiceStatus = this.PollServiceManager.GetCurrentServiceStatus();
         Mouse.OverrideCursor = null;
         this.UpdateControlsState();
       }
@@ -1036,7 +1066,7 @@ namespace CastHelpers
     /// </summary>
     private bool CheckServiceState()
     {
-      var currentState = this.PollServiceManager.GetStatus();
+      var currentState = this.PollServiceManager.GetCurrentServiceStatus();
 
       if ((currentState == FolderPoll.Core.ServiceStatus.Running)
           == (this.PollingServiceStatus == FolderPoll.Core.ServiceStatus.Stopped))
@@ -1062,7 +1092,7 @@ namespace CastHelpers
       if (this.PollingServiceStatus == FolderPoll.Core.ServiceStatus.Running)
       {
         this.StartStopPollingService(false);
-        var serviceStatus = this.PollServiceManager.Stop();
+        var serviceStatus = this.PollServiceManager.StopService();
         this.UpdateControlsState();
       }
 

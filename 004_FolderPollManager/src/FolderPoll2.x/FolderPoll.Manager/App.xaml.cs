@@ -11,6 +11,7 @@ using FolderPoll.Manager.Utility;
 using GalaSoft.MvvmLight.Threading;
 using log4net;
 using NormeRex.Common;
+using NormeRex.Desktop.Licensing.Common;
 using Unity;
 
 namespace CastHelpers
@@ -118,32 +119,32 @@ namespace CastHelpers
             //if kaleido version 4.1
             else if (KaleidoUtility.IsKaleido41Installed() && IsAnalysisAppAndDataRootConfigured())
             {
-                kaleidoVersion = Addin.Kaleido41;
+                kaleidoVersion = Addin.Kaleido41NormeRexAnalysis;
             }
 
             //if kaleido version 4.0
             else if (KaleidoUtility.IsKaleido40Installed() && IsAnalysisAppAndDataRootConfigured())
             {
-                kaleidoVersion = Addin.Kaleido40;
+                kaleidoVersion = Addin.Kaleido40NormeRexAnalysis;
             }
 
             //if kaleido version 3.0
             else if (KaleidoUtility.IsKaleido30Installed() && IsAnalysisAppAndDataRootConfigured())
             {
-                kaleidoVersion = Addin.Kaleido30;
+                kaleidoVersion = Addin.Kaleido30NormeRexAnalysis;
             }
 
             //if kaleido version 2.0
             else if (KaleidoUtility.IsKaleido20Installed() && IsAnalysisAppAndDataRootConfigured())
             {
-                kaleidoVersion = Addin.Kaleido20;
+                kaleidoVersion = Addin.Kaleido20NormeRexAnalysis;
             }
             else if (KaleidoUtility.IsKaleido20Installed() && !IsAnalysisAppAndDataRootConfigured())
             {
                 // If 2.0 is installed but normerex not set
                 if (WorkOutVariables.IsInitialized)
                 {
-                    kaleidoVersion = Addin.KaleidoXrs;
+                    kaleidoVersion = Addin.KaleidoWorkout;
                 }
                 else
                 {
@@ -180,7 +181,7 @@ namespace CastHelpers
 
                 configuration.SubmitChanges();
 
-                if (PollService.GetServiceStatus() == ServiceStatus.Stopped)
+                if (PollService.GetCurrentServiceStatus() == ServiceStatus.Stopped)
                 {
                     ServiceStatus status1 = PollService.StartService(); //Start service process 
                 }

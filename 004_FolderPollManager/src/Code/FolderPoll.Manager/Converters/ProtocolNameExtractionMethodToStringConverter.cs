@@ -19,13 +19,13 @@ namespace FolderPoll.Manager.Converters
 
             switch (protocolNameExtractionMethod.Value)
             {
-                case ProtocolNameExtractionMethod.UseKaleidoProtocolName:
+                case ProtocolNameExtractionMethod.Kaleido:
                     return "Kaleido [ProtocolName]";
 
-                case ProtocolNameExtractionMethod.UseFilenameOfNewFile:
+                case ProtocolNameExtractionMethod.MainFileName:
                     return "Filename of new file";
 
-                case ProtocolNameExtractionMethod.RegularExpression:
+                case ProtocolNameExtractionMethod.RegEx:
                     return "Regular Expression";
 
                 default: return null;
@@ -54,10 +54,10 @@ namespace FolderPoll.Manager.Converters
 
             switch (protocolNameExtractionMethod.Value)
             {
-                case ExtractProtocolNameXPathMethod.UseKaleidoProtocolName:
+                case ExtractProtocolNameXPathMethod.Kaleido:
                     return "Kaleido Protocol Name";
 
-                case ExtractProtocolNameXPathMethod.UseXPath:
+                case ExtractProtocolNameXPathMethod.MainFileName:
                     return "XPath (Main filename)";
 
                 default: return null;

@@ -30,7 +30,7 @@ namespace CastHelpers
         private void MakePropertyValidationChecks()
         {
 
-            this.AddPropertyValidationChecks(
+            this.AddValidation(
                 () => this.TargetFolder,
                 new List<KeyValuePair<Func<bool>, string>>
                 {

@@ -72,7 +72,7 @@ namespace CastHelpers
 
             // For the launch application.
 
-            this.AddPropertyValidationChecks(
+            this.AddValidation(
                 () => this.LaunchApplication,
                 new List<KeyValuePair<Func<bool>, string>>
                 {

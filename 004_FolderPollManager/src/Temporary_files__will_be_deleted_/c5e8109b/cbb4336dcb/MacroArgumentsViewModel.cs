@@ -1,7 +1,6 @@
 namespace CastHelpers {
     using FolderPoll.Core;
     using FolderPoll.Manager.Annotations;
-    using GalaSoft.MvvmLight.Messaging;
     using NormeRex.Common.Desktop;
     using NormeRex.PlugIns;
     using System.Collections.ObjectModel;
@@ -14,7 +13,7 @@ namespace CastHelpers {
 
 
     // ReSharper disable once ClassNeverInstantiated.Global
-    [FolderPoll.Manager.Annotations.UsedImplicitly]
+    [UsedImplicitly]
     internal class MacroArgumentsViewModel : GalaSoft.MvvmLight.ViewModelBase {
         private readonly System.Collections.ObjectModel.ObservableCollection<MacroDefinition> macros;
         private string argumentsString;

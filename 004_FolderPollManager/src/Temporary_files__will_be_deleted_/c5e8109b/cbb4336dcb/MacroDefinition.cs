@@ -4,7 +4,6 @@ namespace CastHelpers {
     using System.Linq.Expressions;
     using FolderPoll.Core;
     using FolderPoll.Manager;
-    using GalaSoft.MvvmLight.Messaging;
     using NormeRex.Common.Desktop;
     using NormeRex.PlugIns;
     using System.Media;

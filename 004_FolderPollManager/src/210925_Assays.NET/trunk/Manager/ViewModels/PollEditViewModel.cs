@@ -19,6 +19,7 @@ using FolderPoll.Core.Impersonation;
 
 using NormeRex.Common;
 using NormeRex.Common.Desktop.Impersonation;
+using NormeRex.Desktop.Licensing.Common;
 
 namespace CastHelpers
 {
@@ -82,16 +83,16 @@ namespace CastHelpers
                         ImpersonationLogonType.Interactive,
                         ImpersonationLogonType.Batch,
                         ImpersonationLogonType.Service,
-                        ImpersonationLogonType.NetworkClearText,
-                        ImpersonationLogonType.NetworkCredentials,
+                        ImpersonationLogonType.NetworkCleartext,
+                        ImpersonationLogonType.Network,
                         ImpersonationLogonType.NewCredentials
                     };
 
             this.ImpersonateOnTypes =
                 new List<FolderPollPollImpersonateOn>
                     {
-                        FolderPollPollImpersonateOn.DestinationFolder,
-                        FolderPollPollImpersonateOn.SourceFolder,
+                        FolderPollPollImpersonateOn.Action,
+                        FolderPollPollImpersonateOn.FolderPoll,
                         FolderPollPollImpersonateOn.Both
                     };
 
@@ -493,12 +494,12 @@ namespace CastHelpers
                 {
                     switch (this.Poll.NewFile.LaunchWorkOutProtocol.NameExtractionXPathMethod)
                     {
-                        case ExtractProtocolNameXPathMethod.KaleidoInternal:
+                        case ExtractProtocolNameXPathMethod.Kaleido:
                             operationsWithDetails.Add(
                                 $"Launch WorkOut Protocol from folder {this.Poll.NewFile.LaunchWorkOutProtocol.ProtocolsFolder} " +
                                 "(Protocol name extracted from Kaleido file.)");
                             break;
-                        case ExtractProtocolNameXPathMethod.XPath:
+                        case ExtractProtocolNameXPathMethod.MainFileName:
                             operationsWithDetails.Add($"Launch WorkOut Protocol from folder {this.Poll.NewFile.LaunchWorkOutProtocol.ProtocolsFolder} " +
                                                       $"(Protocol name extracted using XPath ({this.Poll.NewFile.LaunchWorkOutProtocol.NameExtractionXPath}))");
                             break;
@@ -523,12 +524,12 @@ namespace CastHelpers
                 {
                     switch (this.Poll.NewFile.LaunchNormeRexAnalysis.NameExtractionXPathMethod)
                     {
-                        case ExtractProtocolNameXPathMethod.KaleidoInternal:
+                        case ExtractProtocolNameXPathMethod.Kaleido:
                             operationsWithDetails.Add(
                                 $"Launch NormeRex Analysis from folder {this.Poll.NewFile.LaunchNormeRexAnalysis.ProtocolsFolder} " +
                                 "(Protocol name extracted from Kaleido file.)");
                             break;
-                        case ExtractProtocolNameXPathMethod.XPath:
+                        case ExtractProtocolNameXPathMethod.MainFileName:
                             operationsWithDetails.Add($"Launch NormeRex Analysis from folder {this.Poll.NewFile.LaunchNormeRexAnalysis.ProtocolsFolder} " +
                                                       $"(Protocol name extracted using XPath ({this.Poll.NewFile.LaunchNormeRexAnalysis.NameExtractionXPath}))");
                             break;
@@ -697,7 +698,7 @@ namespace CastHelpers
         {
             var impersonationSettingsDialog = this.Container.Resolve<FolderImpersonationDialog>();
 
-            var action = this.ShouldUseImpersonation && this.ImpersonateOnType == FolderPollPollImpersonateOn.DestinationFolder
+            var action = this.ShouldUseImpersonation && this.ImpersonateOnType == FolderPollPollImpersonateOn.Action
                 ? this.OperationViewModels.Where(wm => wm.IsOperationChecked).OfType<FolderActionViewModel>()
                     .FirstOrDefault()
                 : null;
@@ -719,7 +720,7 @@ namespace CastHelpers
                 return;
             }
 
-            if (this.ImpersonateOnType == FolderPollPollImpersonateOn.DestinationFolder
+            if (this.ImpersonateOnType == FolderPollPollImpersonateOn.Action
                 || this.ImpersonateOnType == FolderPollPollImpersonateOn.Both)
             {
                 if (action != null)
@@ -728,7 +729,7 @@ namespace CastHelpers
                 }
             }
 
-            if (this.ImpersonateOnType == FolderPollPollImpersonateOn.SourceFolder
+            if (this.ImpersonateOnType == FolderPollPollImpersonateOn.FolderPoll
                 || this.ImpersonateOnType == FolderPollPollImpersonateOn.Both)
             {
                 this.Folder = impersonationSettingsDialog.FolderPath;
@@ -810,7 +811,7 @@ namespace CastHelpers
                     new KeyValuePair<Func<bool>, string>(
                         () => !string.IsNullOrEmpty(this.Folder), "* Please provide a path to a poll folder."),
                     new KeyValuePair<Func<bool>, string>(
-                        () => this.ImpersonationProcessor.ImpersonateFunction(this.FolderExists, this.Folder, this.Poll),
+                        () => this.ImpersonationProcessor.ImpersonateFunction(this.FolderExists, this.Folder, this.Poll, null),
                         "* This folder does not exist. Please provide a valid folder for polling.")
                 });
 

@@ -31,30 +31,30 @@ namespace CastHelpers
 
         private void RegisterValidationRules()
         {
-            this.AddValidationRules(() => LaunchProtocolPath,
+            this.AddValidation(() => LaunchProtocolPath,
                 new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.Func<bool>, string>>
                 {
                     new System.Collections.Generic.KeyValuePair<System.Func<bool>, string>(IsProtocolPathSpecified, "* Please select a protocol to launch NormeRex Analysis application with."),
                     new System.Collections.Generic.KeyValuePair<System.Func<bool>, string>(HasProtocolExtension, "* The protocol filename must use an .assay-protocol file extension."),
                     new System.Collections.Generic.KeyValuePair<System.Func<bool>, string>(ValidateProtocolPath, "* Please provide a valid full path or file name to launch NormeRex Analysis application with.")
                 });
-            this.AddValidationRules(() => LaunchProtocolsFolder,
+            this.AddValidation(() => LaunchProtocolsFolder,
                 new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.Func<bool>, string>>
                 {
                     new System.Collections.Generic.KeyValuePair<System.Func<bool>, string>(IsProtocolsFolderSpecified, "* Please select a folder where protocol can be found to launch NormeRex Analysis application with."),
                     new System.Collections.Generic.KeyValuePair<System.Func<bool>, string>(ProtocolsFolderExists, "* Please select valid folder with protocols to launch NormeRex Analysis application with.")
                 });
-            this.AddValidationRules(() => AccountUsername,
+            this.AddValidation(() => AccountUsername,
                 new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.Func<bool>, string>>
                 {
                     new System.Collections.Generic.KeyValuePair<System.Func<bool>, string>(IsUsernameSpecified, "* Please specify username to launch NormeRex Analysis application with.")
                 });
-            this.AddValidationRules(() => AccountPassword,
+            this.AddValidation(() => AccountPassword,
                 new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.Func<bool>, string>>
                 {
                     new System.Collections.Generic.KeyValuePair<System.Func<bool>, string>(IsPasswordSpecified, "* Please specify password to launch NormeRex Analysis application with.")
                 });
-            this.AddValidationRules(() => NameExtractionXPath,
+            this.AddValidation(() => NameExtractionXPath,
                 new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.Func<bool>, string>>
                 {
                     new System.Collections.Generic.KeyValuePair<System.Func<bool>, string>(IsXPathSpecified, "* Please provide an XPath expression.")
