@@ -18,33 +18,11 @@ namespace FolderPoll.Core
         /// <summary>Gets the encoding of the configuration file.</summary>
         public Encoding Encoding => Encoding.UTF8;
 
-        public FolderPoll DeserializeFromFile(string path, out string error)
-        {
-            try
-            {
-                var text = File.ReadAllText(path, Encoding);
-                return DeserializeFromString(NormeRexFolderPollVariables.EncryptConfiguration ? StringCipher.Decrypt(text, Encoding) : text, out error);
-            }
-            catch (Exception ex)
-            {
-                error = $"The configuration file \"{path}\" cannot be read: {ex.Message}";
-                return null;
-            }
-        }
+        public FolderPoll DeserializeFromFile(string path, out string error) =>
+            ReadFile(path, NormeRexFolderPollVariables.EncryptConfiguration, out error);
 
         /// <summary>Reads a snippet: a plain configuration file whose polls are merged into the configuration.</summary>
-        public FolderPoll DeserializeSnippetFile(string path, out string error)
-        {
-            try
-            {
-                return DeserializeFromString(File.ReadAllText(path, Encoding), out error);
-            }
-            catch (Exception ex)
-            {
-                error = $"The snippet file \"{path}\" cannot be read: {ex.Message}";
-                return null;
-            }
-        }
+        public FolderPoll DeserializeSnippetFile(string path, out string error) => ReadFile(path, false, out error);
 
         public bool SerializeToFile(FolderPoll configuration, string path)
         {
@@ -66,6 +44,20 @@ namespace FolderPoll.Core
             {
                 Logger.Write.Error($"The configuration file \"{path}\" cannot be written.", ex);
                 return false;
+            }
+        }
+
+        private FolderPoll ReadFile(string path, bool encrypted, out string error)
+        {
+            try
+            {
+                var text = File.ReadAllText(path, Encoding);
+                return DeserializeFromString(encrypted ? StringCipher.Decrypt(text, Encoding) : text, out error);
+            }
+            catch (Exception ex)
+            {
+                error = $"The file \"{path}\" cannot be read: {ex.Message}";
+                return null;
             }
         }
 
