@@ -45,6 +45,7 @@ namespace FolderPoll.WindowsService
         WriteLog(string.Format("The service host URI: {0}", ServiceHostUri));
 
         _container.RegisterType<IFolderPollContract, FolderPollContract>(new ContainerControlledLifetimeManager());
+        _container.RegisterType<FolderPollContract>(new ContainerControlledLifetimeManager());
 
         //Unity
         _serviceHost = new UnityServiceHost(_container, typeof(FolderPollContract), 
