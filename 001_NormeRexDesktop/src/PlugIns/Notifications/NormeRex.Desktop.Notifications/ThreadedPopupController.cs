@@ -63,7 +63,7 @@ namespace App.Notifications
         {
             var thread = new Thread(PopupThreadProc)
             {
-                IsBackground = true,
+                IsBackground = false,
             };
 
             thread.SetApartmentState(ApartmentState.STA);
