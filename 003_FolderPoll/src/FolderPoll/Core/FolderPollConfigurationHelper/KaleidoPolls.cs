@@ -26,19 +26,38 @@ namespace FolderPoll.Shared
         }
     }
 
-    /// <summary>The Kaleido 3.0 polls: those of Kaleido 2.0.</summary>
-    internal class Kaleido30Polls : DefaultPollProvider
+    /// <summary>
+    /// The Kaleido 2.0 polls on the Screening and Assay development folders of a later version's Data Transfer folder.
+    /// </summary>
+    internal abstract class DataTransferPollProvider : DefaultPollProvider
+    {
+        protected abstract string DataTransferFolder { get; }
+
+        public override IEnumerable<FolderPollPoll> GetPollConfigurations()
+        {
+            foreach (var poll in base.GetPollConfigurations())
+            {
+                poll.Folder = DataTransferFolder + (poll.Folder.EndsWith(@"\Screening") ? @"\Screening" : @"\Assay development");
+                yield return poll;
+            }
+        }
+    }
+
+    /// <summary>The Kaleido 3.0 polls.</summary>
+    internal class Kaleido30Polls : DataTransferPollProvider
+    {
+        protected override string DataTransferFolder => @"C:\ProgramData\PerkinElmer\Kaleido\Data Transfer";
+    }
+
+    /// <summary>The Kaleido 4.0 polls: those of Kaleido 3.0.</summary>
+    internal class Kaleido40Polls : Kaleido30Polls
     {
     }
 
-    /// <summary>The Kaleido 4.0 polls: those of Kaleido 2.0.</summary>
-    internal class Kaleido40Polls : DefaultPollProvider
+    /// <summary>The Kaleido 4.1 polls.</summary>
+    internal class Kaleido41Polls : DataTransferPollProvider
     {
-    }
-
-    /// <summary>The Kaleido 4.1 polls: those of Kaleido 2.0.</summary>
-    internal class Kaleido41Polls : DefaultPollProvider
-    {
+        protected override string DataTransferFolder => @"C:\ProgramData\Revvity\Kaleido\Data Transfer";
     }
 
     /// <summary>
