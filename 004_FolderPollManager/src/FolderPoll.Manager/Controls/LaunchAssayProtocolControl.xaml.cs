@@ -20,6 +20,25 @@ namespace FolderPoll.Manager.Controls
         private AssayProtocolViewModel ViewModel => DataContext as AssayProtocolViewModel;
 
         /// <summary>
+        /// Fills the password box with the <see cref="AssayProtocolViewModel.AccountPassword" /> value.
+        /// </summary>
+        private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            AccountPasswordBox.Password = ViewModel?.AccountPassword ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Sets the <see cref="AssayProtocolViewModel.AccountPassword" /> value.
+        /// </summary>
+        private void OnAccountPasswordChanged(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (ViewModel != null)
+            {
+                ViewModel.AccountPassword = AccountPasswordBox.Password;
+            }
+        }
+
+        /// <summary>
         /// Sets the <see cref="AssayProtocolViewModel.LaunchProtocolPath" /> value.
         /// </summary>
         private void OnSetWorkOutProtocolFilePathButtonClick(object sender, System.Windows.RoutedEventArgs e)
