@@ -7,7 +7,7 @@ namespace FolderPoll.Core
     /// </summary>
     public static class RegistrySettings
     {
-        private const string KeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\NormeRex\FolderPoll";
+        internal const string KeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\NormeRex\FolderPoll";
 
         /// <summary>Gets or sets the configuration file the service polls with.</summary>
         public static string ConfigPath

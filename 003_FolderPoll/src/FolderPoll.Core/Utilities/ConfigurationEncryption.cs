@@ -10,13 +10,11 @@ namespace FolderPoll.Core.Utilities
     /// </summary>
     public static class NormeRexFolderPollVariables
     {
-        private const string KeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\NormeRex\FolderPoll";
-
         /// <summary>Gets or sets whether the configuration file is stored encrypted.</summary>
         public static bool EncryptConfiguration
         {
-            get => Registry.GetValue(KeyPath, nameof(EncryptConfiguration), 0) is int value && value != 0;
-            set => Registry.SetValue(KeyPath, nameof(EncryptConfiguration), value ? 1 : 0, RegistryValueKind.DWord);
+            get => Registry.GetValue(RegistrySettings.KeyPath, nameof(EncryptConfiguration), 0) is int value && value != 0;
+            set => Registry.SetValue(RegistrySettings.KeyPath, nameof(EncryptConfiguration), value ? 1 : 0, RegistryValueKind.DWord);
         }
     }
 
