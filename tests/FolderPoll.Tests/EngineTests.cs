@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using FolderPoll.Core;
 using Microsoft.Win32;
+using Unity;
 using Xunit;
 
 namespace FolderPoll.Tests
@@ -125,6 +129,74 @@ namespace FolderPoll.Tests
                 Directory.CreateDirectory(later);
                 folder.Drop("late.txt", folder: later);
                 Assert.True(PollFolder.WaitFor(() => File.Exists(Path.Combine(folder.Target, "late.txt"))));
+            }
+        }
+
+        [Fact]
+        public void Watcher_GoesOnWatching_AfterAnErrorWhileTheFolderExists()
+        {
+            using (var folder = new PollFolder())
+            {
+                var found = new ConcurrentQueue<string>();
+                var poll = new FolderPollPoll { Folder = folder.Source, NewFile = new FolderPollPollNewFile { Filter = "*.txt" } };
+                using (var watcher = new FolderPollContainer().Resolve<IFileWatcher>("FolderPoll.Core.FileSystemWatcher"))
+                {
+                    watcher.Initialize(poll, "*.txt", found.Enqueue);
+                    var inner = watcher.GetType().GetField("_watcher", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher);
+                    typeof(System.IO.FileSystemWatcher).GetMethod("OnError", BindingFlags.NonPublic | BindingFlags.Instance)
+                                                       .Invoke(inner, new object[] { new ErrorEventArgs(new InternalBufferOverflowException()) });
+                    var file = folder.Drop("after.txt");
+                    Assert.True(PollFolder.WaitFor(() => found.Contains(file)));
+                }
+            }
+        }
+
+        [Fact]
+        public void RenameFilter_MatchesNamesWhateverTheirCase()
+        {
+            var matcher = typeof(FolderPollContainer).Assembly.GetType("FolderPoll.Shared.WildcardMatcher").GetMethod("MatchesPattern");
+            Assert.True((bool)matcher.Invoke(null, new object[] { "r?.txt", "R1.TXT" }));
+            Assert.False((bool)matcher.Invoke(null, new object[] { "r?.txt", "R12.TXT" }));
+        }
+
+        [Fact]
+        public void OperationQueue_RunsAnEventThatCameAsTheFileQueueCompleted()
+        {
+            var queue = new FolderPollContainer().Resolve<IOperationQueue>();
+            var completed = queue.GetType().GetEvent("FolderPollOperationQueueCompleted");
+            var path = Path.Combine(Path.GetTempPath(), "queued.txt");
+            var second = new RecordingExecutor();
+            EventHandler again = null;
+            again = (sender, e) =>
+            {
+                completed.RemoveEventHandler(queue, again);
+                queue.EnqueueOperation(path, second);
+            };
+            completed.AddEventHandler(queue, again);
+            queue.EnqueueOperation(path, new RecordingExecutor());
+            Assert.True(PollFolder.WaitFor(() => second.Ran, 5));
+        }
+
+        private sealed class RecordingExecutor : IOperationExecutor
+        {
+            public bool Ran { get; private set; }
+
+            public string Name => null;
+
+            public int Delay => 0;
+
+            public int ConfigOrder => 1;
+
+            public bool HasActiveHandlers => true;
+
+            public void Initialize(FolderPollPoll poll, FolderPollSetting[] settings, int index)
+            {
+            }
+
+            public bool ExecuteOperations(string filePath) => Ran = true;
+
+            public void Dispose()
+            {
             }
         }
 

@@ -22,6 +22,8 @@ namespace FolderPoll.Tests
             using (var folder = new PollFolder())
             {
                 var source = folder.Drop("f.txt", "new");
+                var modified = new System.DateTime(2020, 1, 2, 3, 4, 5);
+                File.SetLastWriteTime(source, modified);
                 folder.Drop("f.txt", "old", folder.Target);
                 var poll = new FolderPollPoll
                 {
@@ -31,6 +33,7 @@ namespace FolderPoll.Tests
 
                 Assert.True(new FolderPollOperationMove(Container.Resolve<ILogWriter>(), Container.Resolve<IDiskOperationsManager>(), poll, null).ExecuteOperation(source));
                 Assert.Equal(target, File.ReadAllText(Path.Combine(folder.Target, "f.txt")));
+                Assert.Equal(target == "new", File.GetLastWriteTime(Path.Combine(folder.Target, "f.txt")) == modified);
                 Assert.Equal(sourceKept, File.Exists(source));
                 var numberedPath = Path.Combine(folder.Target, "f (1).txt");
                 Assert.Equal(numbered, File.Exists(numberedPath) ? File.ReadAllText(numberedPath) : null);
@@ -59,7 +62,20 @@ namespace FolderPoll.Tests
                 settings.Interactive = true;
                 Assert.True(Operation().ExecuteOperation(file));
                 Assert.Equal($"fixed.assay-protocol /import-raw:{file}\n", folder.ScriptOutput("manalysis.sh"));
+
+                Assert.False(new FolderPollOperationLaunchNormeRexAnalysis(Container.Resolve<ILogWriter>(), Container.Resolve<IDiskOperationsManager>(),
+                    new RefusingLauncher(), poll, null).ExecuteOperation(file));
             }
+        }
+
+        /// <summary>A launcher whose application does not start.</summary>
+        private sealed class RefusingLauncher : IApplicationLauncher
+        {
+            public bool Launch(ILogWriter logWriter, string application, string arguments, string domain, string userName, string password) => false;
+
+            public bool LaunchInteractively(ILogWriter logWriter, string application, string arguments) => false;
+
+            public bool LaunchInteractively(ILogWriter logWriter, string application, string arguments, string domain, string userName, string password) => false;
         }
     }
 }

@@ -163,6 +163,15 @@ namespace FolderPoll.Core
 
         private void OnWatcherError([NotNull] object sender, [NotNull] ErrorEventArgs e)
         {
+            if(FolderExists())
+            {
+                lock(SyncRoot)
+                {
+                    DetachWatcher();
+                    AttachWatcher();
+                }
+                return;
+            }
             HandleFolderLost();
         }
 

@@ -173,7 +173,11 @@ namespace FolderPoll.Core
 
             try
             {
-                CallApplicationLauncher(launchNormeRexAnalysis, argument);
+                if (!CallApplicationLauncher(launchNormeRexAnalysis, argument))
+                {
+                    Log("The application " + launchNormeRexAnalysis.MAnalysis + " failed to launch.");
+                    return false;
+                }
 
                 var fullPath = "The application " + launchNormeRexAnalysis.MAnalysis + " was launched";
                 if (!string.IsNullOrEmpty(launchNormeRexAnalysis.Username))
@@ -193,16 +197,16 @@ namespace FolderPoll.Core
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("ReSharper", "InconsistentNaming")]
-        private void CallApplicationLauncher(FolderPollPollNewFileLaunchNormeRexAnalysis launchNormeRexAnalysis, string argument)
+        private bool CallApplicationLauncher(FolderPollPollNewFileLaunchNormeRexAnalysis launchNormeRexAnalysis, string argument)
         {
             if (!string.IsNullOrEmpty(launchNormeRexAnalysis.Username) &&
                 !launchNormeRexAnalysis.Interactive)
             {
-                ApplicationLauncher.LaunchInteractively(LogWriter, launchNormeRexAnalysis.MAnalysis, argument, Environment.MachineName, launchNormeRexAnalysis.Username, launchNormeRexAnalysis.Password);
+                return ApplicationLauncher.LaunchInteractively(LogWriter, launchNormeRexAnalysis.MAnalysis, argument, Environment.MachineName, launchNormeRexAnalysis.Username, launchNormeRexAnalysis.Password);
             }
             else
             {
-                ApplicationLauncher.LaunchInteractively(LogWriter, launchNormeRexAnalysis.MAnalysis, argument);
+                return ApplicationLauncher.LaunchInteractively(LogWriter, launchNormeRexAnalysis.MAnalysis, argument);
             }
         }
         #endregion

@@ -167,7 +167,11 @@ namespace FolderPoll.Core
 
             try
             {
-                CallApplicationLauncher(launchWorkOutProtocol, argument);
+                if (!CallApplicationLauncher(launchWorkOutProtocol, argument))
+                {
+                    Log("The application " + launchWorkOutProtocol.MRunResPath + " failed to launch.");
+                    return false;
+                }
 
                 var fullPath = "The application " + launchWorkOutProtocol.MRunResPath + " was launched";
                 if (!string.IsNullOrEmpty(launchWorkOutProtocol.Username))
@@ -192,16 +196,16 @@ namespace FolderPoll.Core
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("ReSharper", "InconsistentNaming")]
-        private void CallApplicationLauncher(FolderPollPollNewFileLaunchWorkOutProtocol launchWorkOutProtocol, string argument)
+        private bool CallApplicationLauncher(FolderPollPollNewFileLaunchWorkOutProtocol launchWorkOutProtocol, string argument)
         {
             if (!string.IsNullOrEmpty(launchWorkOutProtocol.Username) &&
                 !launchWorkOutProtocol.Interactive)
             {
-                ApplicationLauncher.Launch(LogWriter, launchWorkOutProtocol.MRunResPath, argument, Environment.MachineName, launchWorkOutProtocol.Username, launchWorkOutProtocol.Password);
+                return ApplicationLauncher.Launch(LogWriter, launchWorkOutProtocol.MRunResPath, argument, Environment.MachineName, launchWorkOutProtocol.Username, launchWorkOutProtocol.Password);
             }
             else
             {
-                ApplicationLauncher.LaunchInteractively(LogWriter, launchWorkOutProtocol.MRunResPath, argument);
+                return ApplicationLauncher.LaunchInteractively(LogWriter, launchWorkOutProtocol.MRunResPath, argument);
             }
         }
         #endregion

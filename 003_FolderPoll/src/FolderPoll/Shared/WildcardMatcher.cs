@@ -174,7 +174,7 @@ namespace FolderPoll.Shared
 
                     if (!skipCharacterTest && !nameFinished)
                     {
-                        if (exprChar == '?' || exprChar == nameChar)
+                        if (exprChar == '?' || char.ToUpperInvariant(exprChar) == char.ToUpperInvariant(nameChar))
                             currentMatches[destCount++] = currentState;
                     }
 

@@ -249,18 +249,20 @@ namespace FolderPoll.Core
                     this.Log("The file was " + copyMoveString + " from " + newPath + " to " + destinationPath);
                 }
                 
-                if (!string.IsNullOrEmpty(securitySettingsId))
+                // A skipped file leaves the existing target file untouched.
+                bool skipped = fileExist && strategy == FileConflictResolutionStrategy.Skip;
+                if (!skipped && !string.IsNullOrEmpty(securitySettingsId))
                 {
                     this.DiskOperationsManager.AddFileAccessRules(destinationPath, securitySettingsId, 
                         this.SecureSettings, this.Poll, this.Type, false);
                 }
 
-                if (preserveModified)
+                if (!skipped && preserveModified)
                 {
                     this.PreserveFilesModifiedTime(newPath, destinationPath);
                 }
 
-                if (preserveOwner)
+                if (!skipped && preserveOwner)
                 {
                     this.PreserveFilesOwner(newPath, destinationPath);
                 }

@@ -72,6 +72,20 @@ namespace FolderPoll.Core
         }
 
         /// <summary>
+        ///     Gets whether the queue holds operations that have not run yet.
+        /// </summary>
+        public bool HasOperations
+        {
+            get
+            {
+                lock (_operationsLock)
+                {
+                    return _operations.Count != 0;
+                }
+            }
+        }
+
+        /// <summary>
         ///     Execute the operations from the queue. This operation is executed when there are no pending additions for a certain
         ///     amount of time.
         /// </summary>

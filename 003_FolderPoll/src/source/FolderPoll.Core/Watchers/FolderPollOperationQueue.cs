@@ -45,12 +45,12 @@ namespace FolderPoll.Core
                         q.OperationsCompleted += Queue_OperationsCompleted;
                         return q;
                     });
+
+                LogWriter.WriteLog("Adding item to a queue...");
+
+                // Let's add the operation to that queue.
+                queue.AddOperation(handler);
             }
-
-            LogWriter.WriteLog("Adding item to a queue...");
-
-            // Let's add the operation to that queue.
-            queue.AddOperation(handler);
         }
 
         /// <summary>
@@ -62,8 +62,13 @@ namespace FolderPoll.Core
         {
             FolderPollOperationQueueCompleted?.Invoke(queue, EventArgs.Empty);
 
-            if (!_queues.TryRemove(filePath, out var oldQueue))
-                return;
+            FileEventQueue oldQueue;
+            lock (this)
+            {
+                // A queue that was given a new operation meanwhile stays to run it.
+                if (queue.HasOperations || !_queues.TryRemove(filePath, out oldQueue))
+                    return;
+            }
 
             oldQueue.OperationsCompleted -= Queue_OperationsCompleted;
             oldQueue.Dispose();
