@@ -112,6 +112,7 @@ namespace FolderPoll.WindowsService
       catch (Exception serviceEx)
       {        
         LogWriter.WriteLog(string.Format("Failed to start the service. {0}", serviceEx));
+        throw new Exception(@"The service could not be started: " + serviceEx.Message, serviceEx);
       }
 
       WriteLog(@"Opened service endpoint " + EndpointUri);
