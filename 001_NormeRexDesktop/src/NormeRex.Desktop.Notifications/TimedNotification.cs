@@ -169,6 +169,7 @@ namespace App.Notifications
                 description = content;
                 this.type = type ?? this.type;
                 autoHide = true;
+                IsCloseCountdown = false;
                 _ = Show();
             }
             else

@@ -83,6 +83,7 @@ namespace NormeRex.Desktop.Notifications
                     syncContext.Exception = ex;
                 
                 _window?.RaiseExceptionHandler();
+                syncContext?.SyncEvent?.Set();
             }
         }
 

@@ -65,7 +65,7 @@ namespace NormeRex.Desktop.Notifications
                         throw new ArgumentOutOfRangeException();
                 }
 
-                var uri = new Uri("/" + GetType().Assembly.GetName().FullName + ";component/Assets/Images/" + imageName + ".png", UriKind.Relative);
+                var uri = new Uri("/" + GetType().Assembly.GetName().Name + ";component/Assets/Images/" + imageName + ".png", UriKind.Relative);
 
                 _notificationIcon.Source = new BitmapImage(uri);
             }
