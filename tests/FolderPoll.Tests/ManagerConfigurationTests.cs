@@ -1,8 +1,13 @@
+using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using FolderPoll.Core;
 using FolderPoll.Core.Utilities;
 using FolderPoll.Manager.Data;
+using Microsoft.Win32;
+using Unity;
 using Xunit;
 
 namespace FolderPoll.Tests
@@ -115,6 +120,77 @@ namespace FolderPoll.Tests
                 poll.NewFile.Filter = "a|b";
                 Assert.False(configuration.ValidateFolderPoll(true, out message));
                 Assert.Equal("Current poll configuration is not valid. Please review it and try again.", message);
+            }
+        }
+
+        private static readonly Assembly Manager = typeof(FolderPollConfiguration).Assembly;
+
+        private static object Call(Type type, object target, string method, params object[] arguments) =>
+            type.GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).Invoke(target, arguments);
+
+        private static object Get(object target, string property) => target.GetType().GetProperty(property).GetValue(target);
+
+        [Fact]
+        public void AddSnippet_KeepsAnUnreadableConfiguration_AndMergesPollsWithoutANewFileSection()
+        {
+            using (var folder = new PollFolder())
+            {
+                Open(folder, "<Poll Folder=\"a\"><NewFile Filter=\"*.txt\" /></Poll>");
+                var entryPoint = Manager.GetType("FolderPoll.Manager.EntryPoint");
+                var current = (FolderPoll.Core.FolderPoll)Call(entryPoint, null, "TryReadCurrentConfig", new object[] { null });
+                current.Poll = current.Poll.Concat(new[] { new FolderPollPoll { Folder = "b" } }).ToArray();
+                var snippet = new FolderPoll.Core.FolderPoll { Poll = new[] { new FolderPollPoll { Folder = "b" }, new FolderPollPoll { Folder = "a", NewFile = new FolderPollPollNewFile { Filter = "*.TXT" } } } };
+                Call(entryPoint, null, "MergePollingSettings", current, snippet);
+                Assert.Equal(new[] { snippet.Poll[1], snippet.Poll[0] }, current.Poll);
+
+                File.WriteAllText(RegistrySettings.ConfigPath, "<FolderPoll><Poll");
+                Assert.Null(Call(entryPoint, null, "TryReadCurrentConfig", new object[] { null }));
+            }
+        }
+
+        [Fact]
+        public void ConfigurationViewModel_KeepsTheCustomLogFileItLoads()
+        {
+            using (var folder = new PollFolder())
+            {
+                Open(folder, "<Poll Folder=\"a\"><NewFile Filter=\"*.txt\" /></Poll>");
+                var container = (IUnityContainer)Activator.CreateInstance(Manager.GetType("FolderPoll.Manager.FolderPollManagerUnityContainer"));
+                var viewModel = container.Resolve(Manager.GetType("CastHelpers.PollConfigurationViewModel"));
+                Assert.Equal(folder.LogFile, Get(viewModel, "LogFilePath"));
+                Assert.Equal(true, Get(viewModel, "IsCustomLogEnabled"));
+            }
+        }
+
+        [Fact]
+        public void AnalysisOperation_KeepsASpecifiedNonInteractiveLaunch_AndReportsAnIllegalProtocolPath()
+        {
+            const string desktopKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\NormeRex\Desktop";
+            using (var folder = new PollFolder())
+            {
+                Registry.SetValue(desktopKey, "InstallationFolder", folder.Root);
+                Registry.SetValue(desktopKey, "DataRoot", folder.Root);
+                try
+                {
+                    var launch = new FolderPollPollNewFileLaunchNormeRexAnalysis { Interactive = false, InteractiveSpecified = true, ProtocolFilePath = "p.assay-protocol", Username = "u", Password = "p" };
+                    var poll = new FolderPollPoll { Folder = folder.Source, NewFile = new FolderPollPollNewFile { Filter = "*.xml", LaunchNormeRexAnalysis = launch } };
+                    var container = (IUnityContainer)Activator.CreateInstance(Manager.GetType("FolderPoll.Manager.FolderPollManagerUnityContainer"));
+                    var editor = Activator.CreateInstance(Manager.GetType("CastHelpers.PollEditViewModel"), container, poll);
+                    var operation = ((IEnumerable)Get(editor, "OperationViewModels")).Cast<object>().Single(o => o.GetType().Name == "LaunchAnalysisOperation");
+
+                    Call(operation.GetType(), operation, "SaveToPoll", poll);
+                    Assert.True(launch.InteractiveSpecified);
+
+                    operation.GetType().GetProperty("LaunchProtocolPath").SetValue(operation, "p\0.assay-protocol");
+                    Assert.NotNull(operation.GetType().GetProperty("Item").GetValue(operation, new object[] { "LaunchProtocolPath" }));
+                }
+                finally
+                {
+                    using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\NormeRex\Desktop", true))
+                    {
+                        key.DeleteValue("InstallationFolder");
+                        key.DeleteValue("DataRoot");
+                    }
+                }
             }
         }
 

@@ -211,6 +211,7 @@ namespace FolderPoll.Manager
             var configModel = TryReadCurrentConfig(out var configLocation);
             if (configModel is null)
             {
+                notification.Complete("The current poll configuration is inaccessible or invalid.", null, NotificationType.Error);
                 return false;
             }
 
@@ -271,7 +272,7 @@ namespace FolderPoll.Manager
             }
 
             if (!StringComparer.OrdinalIgnoreCase.Equals(pollA.Folder, pollB.Folder)) return false;
-            if (!StringComparer.OrdinalIgnoreCase.Equals(pollA.NewFile.Filter, pollB.NewFile.Filter)) return false;
+            if (!StringComparer.OrdinalIgnoreCase.Equals(pollA.NewFile?.Filter, pollB.NewFile?.Filter)) return false;
 
             return true;
         }
@@ -359,7 +360,12 @@ namespace FolderPoll.Manager
             Core.FolderPoll configData = null;
             if (System.IO.File.Exists(configLocation))
             {
-                configData = FolderPollConfigSerializer.DeserializeFromFile(configLocation, out _);
+                configData = FolderPollConfigSerializer.DeserializeFromFile(configLocation, out string error);
+                if (configData == null)
+                {
+                    Logger.Write.Error($"Failed to read the current configuration. {error}");
+                    return null;
+                }
             }
             else if (!System.IO.Path.IsPathRooted(configLocation))
             {

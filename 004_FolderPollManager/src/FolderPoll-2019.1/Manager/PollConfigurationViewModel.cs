@@ -339,7 +339,10 @@ namespace CastHelpers
       }
       if (this._pollModels.Count != 0)
         ConfigTableHasChanges = true;
-      IsDefaultLogEnabled = (configuration.LogFilePath == LogWriter.DefaultLogFilePath);
+      // The flags follow the loaded path; the IsDefaultLogEnabled setter would clear a custom one.
+      _isDefaultLogEnabled = (configuration.LogFilePath == LogWriter.DefaultLogFilePath);
+      IsCustomLogEnabled = !_isDefaultLogEnabled;
+      RaisePropertyChanged(() => IsDefaultLogEnabled);
       RaisePropertyChanged(() => IsLogEnabled);
       UpdateDisplayNames();
     }

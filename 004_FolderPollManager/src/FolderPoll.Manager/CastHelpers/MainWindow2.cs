@@ -85,7 +85,7 @@ namespace CastHelpers
         
         private void XmlEditorControl_OnTextChanged(object sender, System.Windows.RoutedEventArgs routedEventArgs) {
             string xml = XmlEditor.XmlText;
-            if ((string.Compare(xml, ViewModel.XmlConfiguration, System.StringComparison.OrdinalIgnoreCase) != 0)) {
+            if ((string.Compare(xml, ViewModel.XmlConfiguration, System.StringComparison.Ordinal) != 0)) {
                 ViewModel.FolderPollViewModel.XmlEditorHasChanges = true;
                 this.ViewModel.XmlConfiguration = xml;
             }

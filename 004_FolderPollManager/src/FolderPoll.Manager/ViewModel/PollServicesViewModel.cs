@@ -443,7 +443,7 @@ namespace CastHelpers
       var isValid = true;
       foreach (var pollModel in this.FolderPollViewModel.PollModels)
       {
-        isValid = pollModel.Folder.Trim().Length > 2;
+        isValid = pollModel.Folder.Trim().Length > 2 || !pollModel.Poll.IsEnable;
         if (!isValid && pollModel.Poll.IsEnable)
         {
           break;
@@ -1069,7 +1069,7 @@ namespace CastHelpers
       var currentState = this.PollServiceManager.GetCurrentServiceStatus();
 
       if ((currentState == FolderPoll.Core.ServiceStatus.Running)
-          == (this.PollingServiceStatus == FolderPoll.Core.ServiceStatus.Stopped))
+          == (this.PollingServiceStatus == FolderPoll.Core.ServiceStatus.Running))
       {
         return true;
       }

@@ -102,7 +102,7 @@ namespace CastHelpers
             {
                 this.SetProperty(ref this.isShowWindow, value);
                 this.Interactive = value;
-                this.InteractiveSpecified = value;
+                this.InteractiveSpecified |= value;
                 this.IsCloseAppAfterAnalysisEnabled = value;
             }
         }

@@ -155,7 +155,7 @@ namespace CastHelpers
 				AccountPassword = folderPollPoll.NewFile.LaunchWorkOutProtocol.Password;
 				AdditionalParameters = folderPollPoll.NewFile.LaunchWorkOutProtocol.AdditionalParameters;
 				Interactive = folderPollPoll.NewFile.LaunchWorkOutProtocol.Interactive;
-				InteractiveSpecified = folderPollPoll.NewFile.LaunchWorkOutProtocol.Interactive;
+				InteractiveSpecified = folderPollPoll.NewFile.LaunchWorkOutProtocol.InteractiveSpecified;
 				IsAutonameProtocolChecked = folderPollPoll.NewFile.LaunchWorkOutProtocol.AutoProtocolFilename;
 				IsCloseAppAfterAnalysis = folderPollPoll.NewFile.LaunchWorkOutProtocol.Exit && folderPollPoll.NewFile.LaunchWorkOutProtocol.ExitSpecified;
 				IsCloseAppAfterAnalysisEnabled = folderPollPoll.NewFile.LaunchWorkOutProtocol.Interactive;

@@ -63,7 +63,16 @@ namespace CastHelpers
 
         private bool IsFullPathOrFileName()
         {
-            var fullPath = System.IO.Path.GetFullPath(LaunchProtocolPath);
+            string fullPath;
+            try
+            {
+                fullPath = System.IO.Path.GetFullPath(LaunchProtocolPath);
+            }
+            catch (System.Exception)
+            {
+                // A path with illegal characters or a misplaced colon is no valid full path or file name.
+                return false;
+            }
             var isFullPath = string.Equals(LaunchProtocolPath, fullPath, System.StringComparison.OrdinalIgnoreCase);
             return (isFullPath && System.IO.File.Exists(LaunchProtocolPath)) || IsPlainFileName(LaunchProtocolPath);
         }
@@ -83,7 +92,7 @@ namespace CastHelpers
                 AccountPassword = operationsData.NewFile.LaunchNormeRexAnalysis.Password;
                 AdditionalParameters = operationsData.NewFile.LaunchNormeRexAnalysis.AdditionalParameters;
                 Interactive = operationsData.NewFile.LaunchNormeRexAnalysis.Interactive;
-                InteractiveSpecified = operationsData.NewFile.LaunchNormeRexAnalysis.Interactive;
+                InteractiveSpecified = operationsData.NewFile.LaunchNormeRexAnalysis.InteractiveSpecified;
                 IsAutonameProtocolChecked = operationsData.NewFile.LaunchNormeRexAnalysis.AutoProtocolFilename;
                 IsCloseAppAfterAnalysis = operationsData.NewFile.LaunchNormeRexAnalysis.Exit && operationsData.NewFile.LaunchNormeRexAnalysis.ExitSpecified;
                 IsCloseAppAfterAnalysisEnabled = operationsData.NewFile.LaunchNormeRexAnalysis.Interactive;
