@@ -444,7 +444,7 @@ namespace CastHelpers
       foreach (var pollModel in this.FolderPollViewModel.PollModels)
       {
         isValid = pollModel.Folder.Trim().Length > 2 || !pollModel.Poll.IsEnable;
-        if (!isValid && pollModel.Poll.IsEnable)
+        if (!isValid)
         {
           break;
         }
