@@ -27,7 +27,7 @@ namespace FolderPoll.Shared
 
     /// <summary>A LUID.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    internal struct SequencePair
+    internal struct Luid
     {
         public uint LowPart;
         public int HighPart;
@@ -35,29 +35,29 @@ namespace FolderPoll.Shared
 
     /// <summary>A LUID_AND_ATTRIBUTES.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    internal struct PrivilegeAttribute
+    internal struct LuidAndAttributes
     {
-        public SequencePair Luid;
+        public Luid Luid;
         public uint Attributes;
     }
 
     /// <summary>A TOKEN_PRIVILEGES with one privilege.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    internal struct NativeRecord
+    internal struct TokenPrivileges
     {
         public uint PrivilegeCount;
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1)]
-        public PrivilegeAttribute[] Privileges;
+        public LuidAndAttributes[] Privileges;
     }
 
     internal static class NativeMethods
     {
         [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        public static extern bool LookupPrivilegeValue(string systemName, string name, out SequencePair luid);
+        public static extern bool LookupPrivilegeValue(string systemName, string name, out Luid luid);
 
         [DllImport("advapi32.dll", SetLastError = true)]
-        public static extern bool AdjustTokenPrivileges(IntPtr token, bool disableAllPrivileges, ref NativeRecord newState,
-            uint bufferLength, ref NativeRecord previousState, out uint returnLength);
+        public static extern bool AdjustTokenPrivileges(IntPtr token, bool disableAllPrivileges, ref TokenPrivileges newState,
+            uint bufferLength, ref TokenPrivileges previousState, out uint returnLength);
     }
 }

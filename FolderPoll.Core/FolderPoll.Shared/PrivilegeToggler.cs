@@ -15,7 +15,7 @@ namespace FolderPoll.Shared
 
         private void SetPrivilege(PrivilegeName privilegeName, bool enable)
         {
-            SequencePair luid;
+            Luid luid;
 
             if(!NativeMethods.LookupPrivilegeValue(null, privilegeName.ToString(), out luid))
             {
@@ -24,13 +24,13 @@ namespace FolderPoll.Shared
 
             using(WindowsIdentity current = WindowsIdentity.GetCurrent(TokenAccessLevels.Query | TokenAccessLevels.AdjustPrivileges))
             {
-                NativeRecord requestedTokenPrivileges = default(NativeRecord);
-                requestedTokenPrivileges.Privileges     = new PrivilegeAttribute[1];
+                TokenPrivileges requestedTokenPrivileges = default(TokenPrivileges);
+                requestedTokenPrivileges.Privileges     = new LuidAndAttributes[1];
                 requestedTokenPrivileges.PrivilegeCount = 1U;
                 requestedTokenPrivileges.Privileges[0].Luid       = luid;
                 requestedTokenPrivileges.Privileges[0].Attributes = enable ? 2U : 0U;
-                NativeRecord previousTokenPrivileges = default(NativeRecord);
-                previousTokenPrivileges.Privileges     = new PrivilegeAttribute[1];
+                TokenPrivileges previousTokenPrivileges = default(TokenPrivileges);
+                previousTokenPrivileges.Privileges     = new LuidAndAttributes[1];
                 previousTokenPrivileges.PrivilegeCount = 1U;
                 uint returnLength;
 
