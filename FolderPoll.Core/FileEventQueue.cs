@@ -103,10 +103,10 @@ namespace FolderPoll.Core
             var resetEvent = new AutoResetEvent(false);
 
             // Start thread to perform the operation(s).
-            bool operationsQueued = ThreadPool.QueueUserWorkItem(DoRunOperations, resetEvent);
+            ThreadPool.QueueUserWorkItem(DoRunOperations, resetEvent);
 
             // Wait for the operation to complete.
-            bool workFinished = resetEvent.WaitOne();
+            resetEvent.WaitOne();
 
             OnCompleted();
         }

@@ -128,10 +128,9 @@ namespace FolderPoll.Core
 
         public string TargetSubfolderPath(string filePath, string targetFolder)
         {
-            string newDestinationFolder = targetFolder;
             string sourceSubfolders = Path.GetDirectoryName(filePath).ToLower().Replace(this.Poll.Folder.ToLower(), "");
             
-            return Path.Combine(newDestinationFolder, sourceSubfolders.TrimStart(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar));    
+            return Path.Combine(targetFolder, sourceSubfolders.TrimStart(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar));    
         }
 
         /// <summary>
@@ -156,7 +155,6 @@ namespace FolderPoll.Core
             bool preserveModified = false, 
             bool preserveOwner = false)
         {
-            string newPath = filePath;
             string newDestinationFolder = targetFolder;
             
             // Check subfolder settings
@@ -166,8 +164,8 @@ namespace FolderPoll.Core
                 newDestinationFolder = this.TargetSubfolderPath(filePath, targetFolder);
             }
 
-            this.Log($"HandleFileOperation started for source file: {newPath}.");
-            this.LogWriter.WriteLog($"HandleFileOperation started for source file: {newPath}.");
+            this.Log($"HandleFileOperation started for source file: {filePath}.");
+            this.LogWriter.WriteLog($"HandleFileOperation started for source file: {filePath}.");
 
             string fileName = Path.GetFileName(filePath);
             string destinationPath = Path.Combine(newDestinationFolder, fileName);
@@ -175,14 +173,14 @@ namespace FolderPoll.Core
             this.Log($"HandleFileOperation evaluated target file path: {destinationPath}.");
 
             // Validate the source path access rights
-            if (this.DiskOperationsManager.ValidateSourceFile(newPath, this, true))
+            if (this.DiskOperationsManager.ValidateSourceFile(filePath, this, true))
             {
                 this.Log("HandleFileOperation: ValidateSourceFile failed, the operation is aborted.");
                 return false;
             }
 
             // RemoveSourceFileReadOnlyProperty
-            if (!this.DiskOperationsManager.RemoveSourceFileReadOnlyProperty(newPath, this.Poll, this.Type, true))
+            if (!this.DiskOperationsManager.RemoveSourceFileReadOnlyProperty(filePath, this.Poll, this.Type, true))
             {
                 this.Log("HandleFileOperation: RemoveSourceFileReadOnlyProperty failed, the operation is aborted.");
                 return false;
@@ -209,12 +207,12 @@ namespace FolderPoll.Core
                 return false;
             }
             
-            this.Log($"{(deleteSourcePath ? "Moving" : "Copying")} the file {newPath}");
+            this.Log($"{(deleteSourcePath ? "Moving" : "Copying")} the file {filePath}");
 
             // Preform the operation
             try
             {
-                string tempStr;
+                string message;
                 string copyMoveString = deleteSourcePath ? "moved" : "copied";
                 this.Log(fileExist? $"The file at {destinationPath} already exists. Following the strategy {strategy}." : "The target file does not exist and will be created.");
                 if (fileExist)
@@ -223,30 +221,30 @@ namespace FolderPoll.Core
                     {
                         case FileConflictResolutionStrategy.CreateWithNumberPrepend:
                             destinationPath = this.GetNewDestinationPath(destinationPath);
-                            this.CopyFile(newPath, destinationPath);
+                            this.CopyFile(filePath, destinationPath);
                             break;
                         case FileConflictResolutionStrategy.Skip:
-                            tempStr = "A file already exists at \"" + Path.GetDirectoryName(destinationPath) + "\" with the name \"" 
-                                + Path.GetFileName(destinationPath) + "\". The FileConflict setting is Skip, therefore the \"" + newPath + "\" has not been " + copyMoveString + ".";
-                            this.Log(tempStr);
+                            message = "A file already exists at \"" + Path.GetDirectoryName(destinationPath) + "\" with the name \"" 
+                                + Path.GetFileName(destinationPath) + "\". The FileConflict setting is Skip, therefore the \"" + filePath + "\" has not been " + copyMoveString + ".";
+                            this.Log(message);
                             break;
                         case FileConflictResolutionStrategy.SkipNoDeleteSource:
-                            tempStr = "A file already exists at \"" + Path.GetDirectoryName(destinationPath) + "\" with the name \""
-                                + Path.GetFileName(destinationPath) + "\". The FileConflict setting is Skip without source delete, therefore the \"" + newPath + "\" has not been " + copyMoveString + ".";
-                            this.Log(tempStr);
+                            message = "A file already exists at \"" + Path.GetDirectoryName(destinationPath) + "\" with the name \""
+                                + Path.GetFileName(destinationPath) + "\". The FileConflict setting is Skip without source delete, therefore the \"" + filePath + "\" has not been " + copyMoveString + ".";
+                            this.Log(message);
                             return true; // return early to keep the source file
                         case FileConflictResolutionStrategy.Overwrite:
-                            tempStr = "A file already exists at \"" + Path.GetDirectoryName(destinationPath) + "\" with the name \""
+                            message = "A file already exists at \"" + Path.GetDirectoryName(destinationPath) + "\" with the name \""
                                 + Path.GetFileName(destinationPath) + "\". The FileConflict setting is Overwrite, therefore the file will be overwritten.";
-                            this.CopyFile(newPath, destinationPath);
-                            this.Log(tempStr);
+                            this.CopyFile(filePath, destinationPath);
+                            this.Log(message);
                             break;
                     }
                 }
                 else
                 {
-                    this.CopyFile(newPath, destinationPath);
-                    this.Log("The file was " + copyMoveString + " from " + newPath + " to " + destinationPath);
+                    this.CopyFile(filePath, destinationPath);
+                    this.Log("The file was " + copyMoveString + " from " + filePath + " to " + destinationPath);
                 }
                 
                 // A skipped file leaves the existing target file untouched.
@@ -259,27 +257,27 @@ namespace FolderPoll.Core
 
                 if (!skipped && preserveModified)
                 {
-                    this.PreserveFilesModifiedTime(newPath, destinationPath);
+                    this.PreserveFilesModifiedTime(filePath, destinationPath);
                 }
 
                 if (!skipped && preserveOwner)
                 {
-                    this.PreserveFilesOwner(newPath, destinationPath);
+                    this.PreserveFilesOwner(filePath, destinationPath);
                 }
 
                 if (deleteSourcePath)
                 {
-                    this.DiskOperationsManager.DeleteFile(newPath, this.Poll, this.Type, true);
+                    this.DiskOperationsManager.DeleteFile(filePath, this.Poll, this.Type, true);
                 }
             }
             catch (FileNotFoundException fnfe)
             {
-                this.Log($"Source file \"{newPath}\" was not found. \nFile not found exception occurred", fnfe);
+                this.Log($"Source file \"{filePath}\" was not found. \nFile not found exception occurred", fnfe);
                 return false;
             }
             catch (OutOfMemoryException oome) 
             {
-                this.Log($"Not enough memory to copy the file \"{newPath}\".\nOut of memory exception occurred", oome);
+                this.Log($"Not enough memory to copy the file \"{filePath}\".\nOut of memory exception occurred", oome);
                 return false;
             }
             catch (Exception e)

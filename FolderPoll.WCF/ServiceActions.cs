@@ -37,7 +37,7 @@ namespace FolderPoll.WCF
 
 		public static void ServiceAction(Action<IFolderPollContract> action, Action<Exception> onError = null)
 		{
-			var r = ServiceFunction(c =>
+			ServiceFunction(c =>
 			{
 				action(c);
 				return true;

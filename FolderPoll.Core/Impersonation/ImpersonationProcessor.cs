@@ -53,10 +53,10 @@ namespace FolderPoll.Core.Impersonation
             var isLicensed = LicensingManager.IsBundledLicense || LicensingManager.HasFeatures;
 
             var impersonateOn =
-                (FolderPollPollImpersonateOn)(poll.ImpersonateOnSpecified ? (int)poll.ImpersonateOn : 0);
+                poll.ImpersonateOnSpecified ? poll.ImpersonateOn : FolderPollPollImpersonateOn.Action;
 
             var impersonationTargetMatches = isPolledFolderAction
-                ? impersonateOn != 0
+                ? impersonateOn != FolderPollPollImpersonateOn.Action
                 : impersonateOn != FolderPollPollImpersonateOn.FolderPoll;
 
             WriteLogMessageAndWriteToService(
@@ -182,15 +182,14 @@ namespace FolderPoll.Core.Impersonation
                 WriteLogMessageAndWriteToService("Impersonating with account " + settings.UserName +
                                                  " and domain '" +
                                                  settings.Domain + "'.");
-                var o = settings.Impersonate(d, delegateParams);
+                var result = settings.Impersonate(d, delegateParams);
                 WriteLogMessageAndWriteToService("Finished impersonating");
-                return o;
+                return result;
             }
             else
             {
                 WriteLogMessageAndWriteToService("Running a function without impersonation.");
-                var o = d.DynamicInvoke(delegateParams);
-                return o;
+                return d.DynamicInvoke(delegateParams);
             }
         }
 
