@@ -72,7 +72,7 @@ namespace FolderPoll.Core
             try
             {
                 const string kaleidoXpath = "/export/protocol/@name";
-                var feedbackName = string.Empty;
+                var protocolFileName = string.Empty;
 
                 var navigator = DiskOperationsManager.ReadDocument(filePath).CreateNavigator();
 
@@ -83,11 +83,11 @@ namespace FolderPoll.Core
                             var exp = navigator.Compile(kaleidoXpath);
                             var node = navigator.SelectSingleNode(exp);
 
-                            feedbackName = string.Empty;
+                            protocolFileName = string.Empty;
                             if (node != null)
                             {
                                 Log("Kaleido Protocol Name = " + node.InnerXml + ".");
-                                feedbackName = node.InnerXml + ".assay-protocol";
+                                protocolFileName = node.InnerXml + ".assay-protocol";
                             }
                             else
                             {
@@ -100,11 +100,11 @@ namespace FolderPoll.Core
                             var exp = navigator.Compile(Poll.NewFile.LaunchNormeRexAnalysis.NameExtractionXPath);
                             var node = navigator.SelectSingleNode(exp);
 
-                            feedbackName = string.Empty;
+                            protocolFileName = string.Empty;
                             if (node != null)
                             {
                                 Log("XPath " + Poll.NewFile.LaunchNormeRexAnalysis.NameExtractionXPath + " = " + node.InnerXml + ".");
-                                feedbackName = node.InnerXml + ".assay-protocol";
+                                protocolFileName = node.InnerXml + ".assay-protocol";
                             }
                             else
                             {
@@ -116,7 +116,7 @@ namespace FolderPoll.Core
                         break;
                 }
 
-                return !string.IsNullOrEmpty(feedbackName) ? System.IO.Path.Combine(Poll.NewFile.LaunchNormeRexAnalysis.ProtocolsFolder, feedbackName) : string.Empty;
+                return !string.IsNullOrEmpty(protocolFileName) ? System.IO.Path.Combine(Poll.NewFile.LaunchNormeRexAnalysis.ProtocolsFolder, protocolFileName) : string.Empty;
             }
             catch (Exception ex)
             {
@@ -179,13 +179,13 @@ namespace FolderPoll.Core
                     return false;
                 }
 
-                var fullPath = "The application " + launchNormeRexAnalysis.MAnalysis + " was launched";
+                var message = "The application " + launchNormeRexAnalysis.MAnalysis + " was launched";
                 if (!string.IsNullOrEmpty(launchNormeRexAnalysis.Username))
                 {
-                    fullPath = fullPath + " on behalf of " + launchNormeRexAnalysis.Username;
+                    message = message + " on behalf of " + launchNormeRexAnalysis.Username;
                 }
-                fullPath = fullPath + " with arguments \"" + argument + "\".";
-                Log(fullPath);
+                message = message + " with arguments \"" + argument + "\".";
+                Log(message);
 
                 return true;
             }

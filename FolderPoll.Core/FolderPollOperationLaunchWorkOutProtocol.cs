@@ -63,7 +63,7 @@ namespace FolderPoll.Core
             try
             {
                 const string kaleidoXpath = "/export/protocol/@name";
-                var feedbackName = string.Empty;
+                var protocolFileName = string.Empty;
 
                 var navigator = DiskOperationsManager.ReadDocument(filePath).CreateNavigator();
 
@@ -74,11 +74,11 @@ namespace FolderPoll.Core
                             var exp = navigator.Compile(kaleidoXpath);
                             var node = navigator.SelectSingleNode(exp);
 
-                            feedbackName = string.Empty;
+                            protocolFileName = string.Empty;
                             if (node != null)
                             {
                                 Log("Kaleido Protocol Name = " + node.InnerXml + ".");
-                                feedbackName = node.InnerXml + ".apr";
+                                protocolFileName = node.InnerXml + ".apr";
                             }
                             else
                             {
@@ -91,11 +91,11 @@ namespace FolderPoll.Core
                             var exp = navigator.Compile(Poll.NewFile.LaunchWorkOutProtocol.NameExtractionXPath);
                             var node = navigator.SelectSingleNode(exp);
 
-                            feedbackName = string.Empty;
+                            protocolFileName = string.Empty;
                             if (node != null)
                             {
                                 Log("XPath " + Poll.NewFile.LaunchWorkOutProtocol.NameExtractionXPath + " = " + node.InnerXml + ".");
-                                feedbackName = node.InnerXml + ".apr";
+                                protocolFileName = node.InnerXml + ".apr";
                             }
                             else
                             {
@@ -107,7 +107,7 @@ namespace FolderPoll.Core
                         break;
                 }
 
-                return !string.IsNullOrEmpty(feedbackName) ? System.IO.Path.Combine(Poll.NewFile.LaunchWorkOutProtocol.ProtocolsFolder, feedbackName) : string.Empty;
+                return !string.IsNullOrEmpty(protocolFileName) ? System.IO.Path.Combine(Poll.NewFile.LaunchWorkOutProtocol.ProtocolsFolder, protocolFileName) : string.Empty;
             }
             catch (Exception ex)
             {
@@ -173,18 +173,18 @@ namespace FolderPoll.Core
                     return false;
                 }
 
-                var fullPath = "The application " + launchWorkOutProtocol.MRunResPath + " was launched";
+                var message = "The application " + launchWorkOutProtocol.MRunResPath + " was launched";
                 if (!string.IsNullOrEmpty(launchWorkOutProtocol.Username))
                 {
-                    fullPath = fullPath + " on behalf of " + launchWorkOutProtocol.Username;
+                    message = message + " on behalf of " + launchWorkOutProtocol.Username;
                 }
-                fullPath = fullPath + " with arguments \"" + argument + "\"";
+                message = message + " with arguments \"" + argument + "\"";
                 if (!string.IsNullOrEmpty(launchWorkOutProtocol.AdditionalParameters))
                 {
-                    fullPath = fullPath + " and additional parameters \"" + launchWorkOutProtocol.AdditionalParameters + "\"";
+                    message = message + " and additional parameters \"" + launchWorkOutProtocol.AdditionalParameters + "\"";
                 }
-                fullPath = fullPath + ".";
-                Log(fullPath);
+                message = message + ".";
+                Log(message);
 
                 return true;
             }

@@ -63,7 +63,7 @@ namespace FolderPoll.Core
             }
 
             string fileName     = Path.GetFileName(fullPath);
-            string filePath     = Path.GetDirectoryName(fullPath);
+            string folderPath   = Path.GetDirectoryName(fullPath);
             string launchArgs   = poll.NewFile.Launch.Arguments;
 
             if (string.IsNullOrEmpty(launchArgs))
@@ -101,19 +101,19 @@ namespace FolderPoll.Core
 
             string fileNameNoExt = Path.GetFileNameWithoutExtension(fileName);
 
-            string fileNameNoExt2 = string.Format(_launchArgsPathFormat, fileNameNoExt);
+            string quotedFileNameNoExt = string.Format(_launchArgsPathFormat, fileNameNoExt);
 
-            string folder = string.Format(_launchArgsPathFormat, filePath);
+            string quotedFolder = string.Format(_launchArgsPathFormat, folderPath);
 
             fileName = string.Format(_launchArgsPathFormat, fileName);
 
             return launchArgs
                   .Replace(LaunchArgsSourceFilePathKey, fullPath)
                   .Replace(LaunchArgsSourceFileName, fileName)
-                  .Replace(LaunchArgsSourceFileNameNoExt, fileNameNoExt2)
+                  .Replace(LaunchArgsSourceFileNameNoExt, quotedFileNameNoExt)
                   .Replace(LaunchArgsSourceFileNameNoExtNoQuotes, fileNameNoExt)
-                  .Replace(LaunchArgsSourceFolder, folder)
-                  .Replace(LaunchArgsSourceFolderNoQuotes, filePath)
+                  .Replace(LaunchArgsSourceFolder, quotedFolder)
+                  .Replace(LaunchArgsSourceFolderNoQuotes, folderPath)
                   .Replace(LaunchArgsCopiedFilePathKey, copiedFilePath)
                   .Replace(LaunchArgsMovedFilePathKey,  movedFilePath);
         }

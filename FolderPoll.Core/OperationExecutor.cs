@@ -139,7 +139,7 @@ namespace FolderPoll.Core
             DelayManager.Wait(Delay);
             ServiceLogger.Write.InfoFormat($"Waited {Delay} ms.");
 
-            var flag = false;
+            var failed = false;
 
             foreach (var operation in _operations)
             {
@@ -149,22 +149,22 @@ namespace FolderPoll.Core
 
                 RaiseOperationStarted(operation.Type, filePath);
 
-                if (flag)
+                if (failed)
                 {
                     RaiseOperationCompleted(operation.Type, filePath, PollingOperationResultEventArgs.OperationResult.Skipped);
                 }
                 else
                 {
                     ServiceLogger.Write.InfoFormat($"Before ExecuteOperation {operation}");
-                    flag = !operation.ExecuteOperation(filePath);
-                    ServiceLogger.Write.InfoFormat($"After ExecuteOperation {operation}; Failed: {flag}");
+                    failed = !operation.ExecuteOperation(filePath);
+                    ServiceLogger.Write.InfoFormat($"After ExecuteOperation {operation}; Failed: {failed}");
 
                     RaiseOperationCompleted(operation.Type, filePath, 
-                        flag ? PollingOperationResultEventArgs.OperationResult.Failed : PollingOperationResultEventArgs.OperationResult.Succeeded);
+                        failed ? PollingOperationResultEventArgs.OperationResult.Failed : PollingOperationResultEventArgs.OperationResult.Succeeded);
                 }
             }
 
-            return !flag;
+            return !failed;
         }
 
         private void NotifyFileCreate(string filePath)
@@ -179,7 +179,7 @@ namespace FolderPoll.Core
                 LogWriter.WriteLog("Source file \"" + filePath + "\" was not found, but we are keeping an eye on it.");
         }
 
-        private void Dispose2()
+        private void DetachOperations()
         {
             if (_operations == null)
                 return;
@@ -207,13 +207,13 @@ namespace FolderPoll.Core
 
         public void Dispose()
         {
-            Dispose2();
+            DetachOperations();
             GC.SuppressFinalize(this);
         }
 
         ~OperationExecutor()
         {
-            Dispose2();
+            DetachOperations();
         }
     }
 }

@@ -82,9 +82,9 @@ namespace FolderPoll.Core
                     return null;
                 }
 
-                var res = key.GetValue(RegistryValueNames.Default);
+                var value = key.GetValue(RegistryValueNames.Default);
 
-                return res != null ? res.ToString().Trim2Right("\\MAdmin.dll") : null;
+                return value != null ? value.ToString().TrimRight("\\MAdmin.dll") : null;
             }
         }
 
@@ -92,7 +92,7 @@ namespace FolderPoll.Core
 
         #region Internal Helpers
 
-        private static string Trim2Right(this string str, string trim)
+        private static string TrimRight(this string str, string trim)
         {
             return str.EndsWith(trim)
                 ? str.Substring(0, str.Length - trim.Length)
