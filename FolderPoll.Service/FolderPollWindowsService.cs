@@ -102,7 +102,7 @@ namespace FolderPoll.WindowsService
         throw new Exception(@"The service could not be started: " + error);
       }
 
-      string optionalLogPath;
+      string configError;
 
       try
       {
@@ -118,15 +118,15 @@ namespace FolderPoll.WindowsService
       WriteLog(@"Opened service endpoint " + EndpointUri);
       WriteLog(@"Windows service was started.");
 
-      var configPath = GetConfigFilePath(out optionalLogPath);
+      var configPath = GetConfigFilePath(out configError);
 
       // if the first operation fails, log what happened into a local log file, don't initialize service, and get stopped
       if (configPath != null)
         InitService(configPath);
       else
       {
-        LogWriter.WriteLog(optionalLogPath);
-        ServiceLogger.Write.Warn(optionalLogPath);
+        LogWriter.WriteLog(configError);
+        ServiceLogger.Write.Warn(configError);
       }
     }
 
@@ -196,9 +196,9 @@ namespace FolderPoll.WindowsService
     {
       error = null;
 
-      string codeBase = Assembly.GetEntryAssembly().Location;
+      string entryAssemblyLocation = Assembly.GetEntryAssembly().Location;
 
-      string currentAssemblyPath = Path.GetDirectoryName(codeBase);
+      string currentAssemblyPath = Path.GetDirectoryName(entryAssemblyLocation);
       if (!string.IsNullOrEmpty(currentAssemblyPath))
       {
         const string configName = "serviceConfig.xml";

@@ -17,7 +17,7 @@ namespace LicenseRegistrySetup
             {
                 if (args.Length != 0)
                 {
-                    SetRegistryVlaue(args[0]);
+                    SetRegistryValue(args[0]);
                 }
                 InitializeStorage();
                 return 0;
@@ -28,7 +28,7 @@ namespace LicenseRegistrySetup
             }
         }
 
-        private static void SetRegistryVlaue(string base64EncodedEncryptedValue)
+        private static void SetRegistryValue(string base64EncodedEncryptedValue)
         {
             var reg = JsonConvert.DeserializeObject<RegistryRecord>(Encoding.UTF8.GetString(DpapiHelper.Create(DpapiOptions.LocalMachine).Decrypt(Convert.FromBase64String(base64EncodedEncryptedValue))));
             string path = reg.path;
@@ -55,7 +55,7 @@ namespace LicenseRegistrySetup
             // If folder does not exist - create it
             if (!Directory.Exists(folder))
             {
-                var dir = Directory.CreateDirectory(folder);
+                Directory.CreateDirectory(folder);
             }
 
             // Allow access for all local users for that folder
@@ -71,8 +71,7 @@ namespace LicenseRegistrySetup
 
             // Add new access rule
             folderSecurity.AddAccessRule(accessRule);
-            bool res = false;
-            var f = folderSecurity.ModifyAccessRule(AccessControlModification.Set, accessRule, out res);
+            folderSecurity.ModifyAccessRule(AccessControlModification.Set, accessRule, out _);
             Directory.SetAccessControl(folder, folderSecurity);
         }
     }

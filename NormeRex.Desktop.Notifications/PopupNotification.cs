@@ -61,9 +61,9 @@ namespace NormeRex.Desktop.Notifications
         {
             options ??= DefaultOptions;
 
-            var pc = new TimedNotification(this, header, content, type, options, autoClose);
-            pc.Show().GetAwaiter().GetResult();
-            return pc;
+            var notification = new TimedNotification(this, header, content, type, options, autoClose);
+            notification.Show().GetAwaiter().GetResult();
+            return notification;
         }
 
         void IControllerRegistry.RegisterController(IDisposable manager) => _controllers.TryAdd(manager, false);

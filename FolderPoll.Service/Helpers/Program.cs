@@ -8,7 +8,7 @@ namespace Helpers
   {
     static void Main(string[] args)
     {   
-            TopshelfExitCode exitCode = HostFactory.Run(configurator =>
+            HostFactory.Run(configurator =>
             {   
                 configurator.Service<FolderPollWindowsService>(service =>
                 {

@@ -66,7 +66,7 @@ namespace App.Notifications
             int exStyle = (int)NativeWindowMethods.GetWindowLong(wndHelper.Handle, (int)WindowLongIndex.GwlExStyle);
             exStyle |= (int)ExtendedWindowStyles.WsExNoActivate;
 
-            var result = NativeWindowMethods.SetWindowLongCompat(wndHelper.Handle, (int)WindowLongIndex.GwlExStyle, new IntPtr(exStyle));
+            NativeWindowMethods.SetWindowLongCompat(wndHelper.Handle, (int)WindowLongIndex.GwlExStyle, new IntPtr(exStyle));
         }
     }
 }

@@ -89,7 +89,7 @@ namespace App.Notifications
         /// Performs the client callbacks following this popup window being shown on
         /// the screen.
         /// </summary>
-        private void OnCloseEventReceivers() => this.Shown?.Invoke(this);
+        private void OnShownEventReceivers() => this.Shown?.Invoke(this);
 
         /// <summary>
         /// An event receiving notification that the notification popup is closed.
@@ -306,7 +306,7 @@ namespace App.Notifications
         {
             NativeWindowMethods.MakeWindowNoActivate(this);
 
-            this.OnCloseEventReceivers();
+            this.OnShownEventReceivers();
         }
 
         /// <summary>
@@ -340,7 +340,7 @@ namespace App.Notifications
             this.mainGrid.MouseLeave -= this.MainGrid_OnMouseLeave;
             this.mainGrid.MouseEnter -= this.MainGrid_OnMouseEnter;
 
-            var startedClosing = this.CloseAnimateAsync();
+            _ = this.CloseAnimateAsync();
         }
 
         /// <summary>

@@ -74,15 +74,15 @@ namespace App.Notifications
 
         void PopupThreadProc(object state)
         {
-            var model = state as PopupCompletion;
+            var popupTask = state as PopupCompletion;
 
             try
             {
-                CreateApplicationThread(model);
+                CreateApplicationThread(popupTask);
             }
             catch (Exception e)
             {
-                model?.SyncEvent.TrySetException(e);
+                popupTask?.SyncEvent.TrySetException(e);
                 ClosePopupDispatcher(Popup);
             }
         }
@@ -93,7 +93,7 @@ namespace App.Notifications
             Popup.Shown += HandlePopupShown;
             Popup.Closed += HandlePopupClosed;
 
-            var id = PopupThreads.TryAdd(Popup, Thread.CurrentThread);
+            PopupThreads.TryAdd(Popup, Thread.CurrentThread);
 
             OnPopupCreated();
 
