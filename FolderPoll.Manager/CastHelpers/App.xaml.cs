@@ -29,7 +29,7 @@ namespace CastHelpers
 
         public ILicensingManager LicensingManager;
 
-        private MainWindow2 m_ManagerWindow;
+        private MainWindow m_ManagerWindow;
 
         static App()
         {
@@ -69,7 +69,7 @@ namespace CastHelpers
 
             OfferDefaultConfiguration();
 
-            m_ManagerWindow = new MainWindow2 {DataContext = Container.Resolve<PollServicesViewModel>() };
+            m_ManagerWindow = new MainWindow {DataContext = Container.Resolve<PollServicesViewModel>() };
 
             MainWindow = m_ManagerWindow;
 

@@ -86,22 +86,22 @@ namespace FolderPoll.Manager.Views
 
         public override System.Windows.DataTemplate SelectTemplate(object item, System.Windows.DependencyObject container)
         {
-            if ((CastHelpers.ExtractorTryCast.TryCast(item) != null))
+            if (item is CastHelpers.PrintOperation)
             {
                 return this.PrintOperationTemplate;
             }
 
-            if ((CastHelpers.SafeCastHelperC.TryCast(item) != null))
+            if (item is CastHelpers.FolderActionViewModel)
             {
                 return this.TargetFolderOperationTemplate;
             }
 
-            if ((CastHelpers.SafeCastHelperB.TryCast(item) != null))
+            if (item is CastHelpers.LaunchOperation)
             {
                 return this.LaunchApplicationTemplate;
             }
 
-            if ((CastHelpers.NamedPollItemTryCast.TryCast(item) != null))
+            if (item is CastHelpers.AssayProtocolViewModel)
             {
                 return this.LaunchAssayProtocolTemplate;
             }

@@ -16,7 +16,7 @@ namespace CastHelpers
     using System;
     
     
-    internal class MainWindow2 : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    internal class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
         
         private bool isRestoringTabSelection;
         
@@ -50,7 +50,7 @@ namespace CastHelpers
         
         private bool _contentLoaded;
         
-        public MainWindow2() {
+        public MainWindow() {
             this.InitializeComponent();
             this.Loaded += new System.Windows.RoutedEventHandler(this.OnWindowLoaded);
             this.DataContextChanged += new System.Windows.DependencyPropertyChangedEventHandler(this.OnDataContextChanged);
@@ -112,7 +112,7 @@ namespace CastHelpers
         }
         
         private void MainWindowDialog_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
-            if (ObjectCastHelperC.Cast(System.Windows.Application.Current).IsClosing) {
+            if (((App)System.Windows.Application.Current).IsClosing) {
                 return;
             }
             if (!this.ViewModel.FolderPollViewModel.ConfigTableHasChanges) {
