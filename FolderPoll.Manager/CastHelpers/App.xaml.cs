@@ -172,21 +172,19 @@ namespace CastHelpers
 
                 var polls = PreconfiguredPolls.Get(addin);
 
-                FolderPollConfiguration configuration = Configuration;
-
                 foreach (var poll in polls)
                 {
-                    configuration.AddPoll(poll);
+                    Configuration.AddPoll(poll);
                 }
 
-                configuration.SubmitChanges();
+                Configuration.SubmitChanges();
 
                 if (PollService.GetCurrentServiceStatus() == ServiceStatus.Stopped)
                 {
-                    ServiceStatus status1 = PollService.StartService(); //Start service process 
+                    PollService.StartService(); //Start service process 
                 }
 
-                ServiceStatus status2 = PollService.UpdateFileWatchers(configuration.Path); //update file watchers after service loaded.
+                PollService.UpdateFileWatchers(Configuration.Path); //update file watchers after service loaded.
             }
             catch (Exception ex)
             {
@@ -207,7 +205,7 @@ namespace CastHelpers
 
             var message = "An internal error occured while processing the operation. Please contact support for more information:\n" + e.Exception;
 
-            MessageBoxResult result = MessageBox.Show(MainWindow, message, "Folder Poll", MessageBoxButton.OK, MessageBoxImage.Hand);
+            MessageBox.Show(MainWindow, message, "Folder Poll", MessageBoxButton.OK, MessageBoxImage.Hand);
 
             e.Handled = true;
 

@@ -107,8 +107,7 @@ namespace CastHelpers
                 e.Handled = true;
                 return;
             }
-            string message2 = (e.Uri.LocalPath + " does not exist. Please provide a valid folder for polling.");
-            this.ShowError(message2);
+            this.ShowError(e.Uri.LocalPath + " does not exist. Please provide a valid folder for polling.");
         }
         
         private void MainWindowDialog_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
@@ -149,13 +148,13 @@ namespace CastHelpers
         }
         
         private void OnApplyConfigChangesButtonClick(object sender, System.Windows.RoutedEventArgs e) {
-            var saved = this.TryApplyChanges(forceApply: false, revertOnDecline: false);
+            this.TryApplyChanges(forceApply: false, revertOnDecline: false);
         }
         
         private void OnToggleServiceStateButtonClick(object sender, System.Windows.RoutedEventArgs e) {
             if ((this.ViewModel.FolderPollViewModel.ConfigTableHasChanges || this.ViewModel.FolderPollViewModel.XmlEditorHasChanges)) {
                 if ((System.Windows.MessageBox.Show(this, "Do you want to apply the recent unsaved changes?", "Folder Poll", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)) {
-                    if ((this.TryApplyChanges(forceApply: true, revertOnDecline: false) == false)) {
+                    if (!this.TryApplyChanges(forceApply: true, revertOnDecline: false)) {
                         return;
                     }
                 }
@@ -168,7 +167,7 @@ namespace CastHelpers
         
         private bool TryApplyChanges(bool forceApply, bool revertOnDecline = false) {
             if (!this.ViewModel.FolderPollViewModel.ConfigTableHasChanges) {
-                if ((false == this.ViewModel.FolderPollViewModel.XmlEditorHasChanges)) {
+                if (!this.ViewModel.FolderPollViewModel.XmlEditorHasChanges) {
                     return true;
                 }
             }
@@ -181,14 +180,13 @@ namespace CastHelpers
                 Logger.Write.Error("Poll unsaved changes validation error.", exc);
                 message = exc.Message;
             }
-            if ((string.IsNullOrEmpty(message) == false)) {
-                var messageResult = System.Windows.MessageBox.Show(this, message, "Folder Poll", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+            if (!string.IsNullOrEmpty(message)) {
+                System.Windows.MessageBox.Show(this, message, "Folder Poll", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 return false;
             }
             bool noPolls = !System.Linq.Enumerable.Any(ViewModel.FolderPollConfiguration.Polls);
             if (!(forceApply || (noPolls ? this.ConfirmRemoveAllConfiguration() : this.ConfirmApplyChanges(revertOnDecline)))) {
-                if ((((revertOnDecline == false) 
-                            || this.ViewModel.TryRevertConfiguration(out message)) != false)) {
+                if (!revertOnDecline || this.ViewModel.TryRevertConfiguration(out message)) {
                     return true;
                 }
                 this.ShowError(message);
@@ -204,7 +202,7 @@ namespace CastHelpers
                         this.ViewModel.PollingServiceStatus = ServiceStatus.Outdated;
                     }
                     if ((System.Windows.MessageBox.Show(this, "The configuration has been updated. Do you want to start the Folder Poll service now?", "Folder Poll", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)) {
-                        if ((this.ViewModel.TryStartService(out message) != false)) {
+                        if (this.ViewModel.TryStartService(out message)) {
                             return true;
                         }
                         this.ShowError(message);
@@ -214,7 +212,7 @@ namespace CastHelpers
             }
             string warning = this.ViewModel.GetMissingFoldersMessage();
             if ((warning != null)) {
-                var messageResult = System.Windows.MessageBox.Show(this, warning, "Folder Poll", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                System.Windows.MessageBox.Show(this, warning, "Folder Poll", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
             }
             return true;
         }
@@ -236,7 +234,7 @@ namespace CastHelpers
         private bool ConfirmRemoveAllConfiguration() {
             string template = "Applying this change will {1}remove all folder poll configuration data{0}. Are you sure you want to continue?";
             string logMessage = null;
-            if ((false == this.ViewModel.FolderPollViewModel.IsLogEnabled)) {
+            if (!this.ViewModel.FolderPollViewModel.IsLogEnabled) {
                 logMessage = string.Empty;
             }
             else {
