@@ -95,9 +95,9 @@ namespace FolderPoll.Manager
                 }
 
                 // Launch application window
-                var Application = new CastHelpers.App { Container = Container };
-                Application.InitializeComponent();
-                var Result = Application.Run();
+                var application = new CastHelpers.App { Container = Container };
+                application.InitializeComponent();
+                application.Run();
 
                 // Disable single instance if this was reached.
                 Mutex.ReleaseMutex();
@@ -154,34 +154,34 @@ namespace FolderPoll.Manager
 
             foreach (var arg in args)
             {
-                var Recognized = false;
+                var recognized = false;
 
                 if (arg.StartsWith(addSnippetSwitch, StringComparison.OrdinalIgnoreCase))
                 {
                     result.SnippetFilePath = arg.Substring(addSnippetSwitch.Length);
                     result.AddSnippet = true;
-                    Recognized = true;
+                    recognized = true;
                 }
 
                 if (StringComparer.OrdinalIgnoreCase.Equals(arg, noWindowSwitch))
                 {
                     result.NoAppWin = true;
-                    Recognized = true;
+                    recognized = true;
                 }
 
                 if (StringComparer.OrdinalIgnoreCase.Equals(arg, startServiceSwitch))
                 {
                     result.StartService = true;
-                    Recognized = true;
+                    recognized = true;
                 }
 
                 if (StringComparer.OrdinalIgnoreCase.Equals(arg, stopServiceSwitch))
                 {
                     result.StopService = true;
-                    Recognized = true;
+                    recognized = true;
                 }
 
-                if (!Recognized)
+                if (!recognized)
                 {
                     Logger.Write.WarnFormat("Unknown command-line argument was used: \"{0}\"", arg);
                 }

@@ -204,7 +204,7 @@ namespace CastHelpers
           bool isServiceRunning = ((PollServiceManager.GetCurrentServiceStatus()) ==  ServiceStatus.Running);
           if (isServiceRunning == true)
           {
-            ServiceStatus serviceResult = PollServiceManager.StopService();
+            PollServiceManager.StopService();
           }
           FolderPollConfiguration.SubmitChanges();
           RaisePropertyChanged(() => IsEncryptConfigurationRequired);
@@ -373,7 +373,7 @@ namespace CastHelpers
       if (SelectedPollViewModel == null)
         return;
       FolderPollConfiguration.RemovePoll(SelectedPollViewModel.Poll);
-      bool removed = _pollModels.Remove(SelectedPollViewModel);
+      _pollModels.Remove(SelectedPollViewModel);
       UpdateDisplayNames();
     }
 
@@ -384,7 +384,7 @@ namespace CastHelpers
       foreach (var pollModel in SelectedPollViewModels)
       {
         FolderPollConfiguration.RemovePoll(pollModel.Poll);
-        bool removed = _pollModels.Remove(pollModel);
+        _pollModels.Remove(pollModel);
       }
       UpdateDisplayNames();
     }

@@ -746,8 +746,7 @@ namespace CastHelpers
             try
             {
                 // opens the browser window to the product information page
-                var process =
-                    Process.Start("https://www.vendor.example/introducing-desktop.html");
+                Process.Start("https://www.vendor.example/introducing-desktop.html");
             }
             catch (Exception ex)
             {

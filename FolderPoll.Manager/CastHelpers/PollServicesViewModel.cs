@@ -523,7 +523,7 @@ namespace CastHelpers
         }
         else
         {
-          var result = this.PollServiceManager.StopService();
+          this.PollServiceManager.StopService();
         }
 
         return true;
@@ -615,7 +615,7 @@ namespace CastHelpers
           this.FolderPollViewModel.XmlEditorHasChanges = false;
 
           // check service state
-          bool stateResult = this.CheckServiceState();
+          this.CheckServiceState();
 
           // refresh polls agree their config
           foreach (var pollModel in this.FolderPollViewModel.PollModels)
@@ -728,7 +728,7 @@ namespace CastHelpers
     private static void WaitUiThread()
     {
       var frame = new DispatcherFrame();
-      var operation = Dispatcher.CurrentDispatcher.BeginInvoke(
+      Dispatcher.CurrentDispatcher.BeginInvoke(
           DispatcherPriority.Background,
           new DispatcherOperationCallback(
               delegate
@@ -987,7 +987,7 @@ namespace CastHelpers
 
         if (isLogEnabled)
         {
-          var process = Process.Start(path);
+          Process.Start(path);
         }
       }
       else
@@ -1092,7 +1092,7 @@ namespace CastHelpers
       if (this.PollingServiceStatus == FolderPoll.Core.ServiceStatus.Running)
       {
         this.StartStopPollingService(false);
-        var serviceStatus = this.PollServiceManager.StopService();
+        this.PollServiceManager.StopService();
         this.UpdateControlsState();
       }
 

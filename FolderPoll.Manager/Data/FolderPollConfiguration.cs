@@ -177,7 +177,7 @@ namespace FolderPoll.Manager.Data
         {
             if (poll == null)
                 throw new ArgumentNullException(nameof(poll));
-            var removed = _polls.Remove(poll);
+            _polls.Remove(poll);
             HasChanges = true;
         }
 
