@@ -1,3 +1,5 @@
+using Unity;
+
 namespace CastHelpers
 {
     internal class LaunchAnalysisOperation : AssayProtocolViewModel
@@ -18,7 +20,7 @@ namespace CastHelpers
             }
             else
             {
-                DefaultProtocolsFolder = Unity.UnityContainerExtensions.Resolve<NormeRex.Common.Desktop.Configuration.AdminData>(PollViewModel.Container).ProtocolsFolderPath;
+                DefaultProtocolsFolder = PollViewModel.Container.Resolve<NormeRex.Common.Desktop.Configuration.AdminData>().ProtocolsFolderPath;
                 ApplicationPath = NormeRex.Common.NormeRexDesktopVariables.AnalysisAppPath;
             }
 

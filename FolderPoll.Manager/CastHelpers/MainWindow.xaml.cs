@@ -184,7 +184,7 @@ namespace CastHelpers
                 System.Windows.MessageBox.Show(this, message, "Folder Poll", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 return false;
             }
-            bool noPolls = !System.Linq.Enumerable.Any(ViewModel.FolderPollConfiguration.Polls);
+            bool noPolls = !ViewModel.FolderPollConfiguration.Polls.Any();
             if (!(forceApply || (noPolls ? this.ConfirmRemoveAllConfiguration() : this.ConfirmApplyChanges(revertOnDecline)))) {
                 if (!revertOnDecline || this.ViewModel.TryRevertConfiguration(out message)) {
                     return true;

@@ -25,7 +25,7 @@ namespace CastHelpers {
 
         public PollConfigurationWindow() {
             this.InitializeComponent();
-            windowHandle = new System.Windows.Interop.WindowInteropHelper(((System.Windows.Window)(this))).Handle;
+            windowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
         }
 
         public nint Handle {
@@ -47,12 +47,12 @@ namespace CastHelpers {
             this.ViewModel.RefreshOperations();
             
             if (this.ViewModel.HasErrors) {
-                NormeRex.Common.Logger.Write.WarnFormat("Validation errors: {0}", (object)this.ViewModel.Error);
-                System.Windows.MessageBoxResult result = MessageBoxHelper.ShowMessage(this, "The form input is not correct, please fix the following errors and try again:\n\n" + this.ViewModel.Error, "FolderPoll", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
+                NormeRex.Common.Logger.Write.WarnFormat("Validation errors: {0}", this.ViewModel.Error);
+                MessageBoxHelper.ShowMessage(this, "The form input is not correct, please fix the following errors and try again:\n\n" + this.ViewModel.Error, "FolderPoll", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                 return;
             }
             this.ViewModel.ApplyPollToOperations();
-            Unity.UnityContainerExtensions.Resolve<PollServicesViewModel>(this.ViewModel.Container).FolderPollViewModel.ConfigTableHasChanges = true;
+            this.ViewModel.Container.Resolve<PollServicesViewModel>().FolderPollViewModel.ConfigTableHasChanges = true;
             DialogResult = true;
         }
 
