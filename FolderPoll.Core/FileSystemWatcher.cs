@@ -85,7 +85,7 @@ namespace FolderPoll.Core
                            _poll.FolderExistenceInterval < 600
                 ? _poll.FolderExistenceInterval
                 : DefaultFolderExistenceInterval;
-            _folderExistenceTimer = new Timer(Convert.ToDouble(interval * 1000));
+            _folderExistenceTimer = new Timer(interval * 1000);
             _folderExistenceTimer.Elapsed += OnFolderExistenceTimerElapsed;
         }
 

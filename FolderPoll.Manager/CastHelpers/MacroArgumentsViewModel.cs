@@ -20,14 +20,14 @@ namespace CastHelpers {
 
         public MacroArgumentsViewModel() {
             macros = new System.Collections.ObjectModel.ObservableCollection<MacroDefinition> {
-                new MacroDefinition("<SourceFilePath>", "Full path of the processed file."),
-                new MacroDefinition("<SourceFileName>", "File name and extension of the processed file, e.g., \"file.txt\"."),
-                new MacroDefinition("<SourceFileNameNoExt>", "File name of the processed file, e.g., \"file\"."),
-                new MacroDefinition("<SourceFileNameNoExtNoQuotes>", "Unquoted file name of the processed file, e.g., file."),
-                new MacroDefinition("<SourceFolder>", "Folder of the processed file, e.g., \"c:\\MyFolder\"."),
-                new MacroDefinition("<SourceFolderNoQuotes>", "Unquoted folder of the processed file, e.g., c:\\MyFolder."),
-                new MacroDefinition("<CopiedFilePath>", "Full path of the copied file (if the copy operation is performed)."),
-                new MacroDefinition("<MovedFilePath>", "Full path of the moved file (if the move operation is performed).")
+                new MacroDefinition(FolderPollOperationsExtensions.LaunchArgsSourceFilePathKey, "Full path of the processed file."),
+                new MacroDefinition(FolderPollOperationsExtensions.LaunchArgsSourceFileName, "File name and extension of the processed file, e.g., \"file.txt\"."),
+                new MacroDefinition(FolderPollOperationsExtensions.LaunchArgsSourceFileNameNoExt, "File name of the processed file, e.g., \"file\"."),
+                new MacroDefinition(FolderPollOperationsExtensions.LaunchArgsSourceFileNameNoExtNoQuotes, "Unquoted file name of the processed file, e.g., file."),
+                new MacroDefinition(FolderPollOperationsExtensions.LaunchArgsSourceFolder, "Folder of the processed file, e.g., \"c:\\MyFolder\"."),
+                new MacroDefinition(FolderPollOperationsExtensions.LaunchArgsSourceFolderNoQuotes, "Unquoted folder of the processed file, e.g., c:\\MyFolder."),
+                new MacroDefinition(FolderPollOperationsExtensions.LaunchArgsCopiedFilePathKey, "Full path of the copied file (if the copy operation is performed)."),
+                new MacroDefinition(FolderPollOperationsExtensions.LaunchArgsMovedFilePathKey, "Full path of the moved file (if the move operation is performed).")
             };
         }
 

@@ -36,9 +36,9 @@ namespace CastHelpers
     private bool _isDefaultLogEnabled;
     private bool _isCustomLogEnabled;
     private GalaSoft.MvvmLight.Command.RelayCommand<System.Collections.IList> _selectionChangedCommand;
-    private string _isEnableStatus = "Enable";
-    private string _pollStateHelpTipContent = "Resume selected poll";
-    private int _pollStateHelpTipPageId = 1035;
+    private string _isEnableStatus = EnableText;
+    private string _pollStateHelpTipContent = ResumeHelpTip;
+    private int _pollStateHelpTipPageId = ResumeHelpPageId;
     private System.Collections.ObjectModel.ObservableCollection<PollEditViewModel> _selectedPollViewModels = new ObservableCollection<PollEditViewModel>();
 
     private readonly System.Collections.ObjectModel.ObservableCollection<PollEditViewModel> _pollModels = new System.Collections.ObjectModel.ObservableCollection<PollEditViewModel>();
