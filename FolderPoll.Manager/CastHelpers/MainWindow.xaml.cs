@@ -71,8 +71,8 @@ namespace CastHelpers
         }
         
         private void OnWindowLoaded(object sender, System.Windows.RoutedEventArgs e) {
-            this.ManagerTabs.Items.CurrentChanging -= new System.ComponentModel.CurrentChangingEventHandler(this.ManagerTabs_OnSelectionChanged);
-            this.ManagerTabs.Items.CurrentChanging += new System.ComponentModel.CurrentChangingEventHandler(this.ManagerTabs_OnSelectionChanged);
+            this.ManagerTabs.Items.CurrentChanging -= new System.ComponentModel.CurrentChangingEventHandler(this.ManagerTabs_OnCurrentChanging);
+            this.ManagerTabs.Items.CurrentChanging += new System.ComponentModel.CurrentChangingEventHandler(this.ManagerTabs_OnCurrentChanging);
             this.ManagerTabs.IsSynchronizedWithCurrentItem = new System.Nullable<bool>(true);
         }
         
@@ -124,7 +124,7 @@ namespace CastHelpers
             }
         }
         
-        private void ManagerTabs_OnSelectionChanged(object sender, System.ComponentModel.CurrentChangingEventArgs e) {
+        private void ManagerTabs_OnCurrentChanging(object sender, System.ComponentModel.CurrentChangingEventArgs e) {
             if (isRestoringTabSelection) {
                 return;
             }
