@@ -100,7 +100,7 @@ namespace FolderPoll.Core
             LogWriter.WriteLog(
                 $@"Queue gathering completed for a file ""{_filePath}"", {_operations.Count} polls have responded. Starting an execution thread...");
 
-            var resetEvent = new AutoResetEvent(false);
+            using var resetEvent = new AutoResetEvent(false);
 
             // Start thread to perform the operation(s).
             ThreadPool.QueueUserWorkItem(DoRunOperations, resetEvent);

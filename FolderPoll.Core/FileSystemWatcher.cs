@@ -131,6 +131,10 @@ namespace FolderPoll.Core
             Logger.Write.Debug("Validating the polled folder availability.");
             lock(SyncRoot)
             {
+                if(_disposed)
+                {
+                    return;
+                }
                 try
                 {
                     _folderExistenceTimer?.Stop();
@@ -177,8 +181,11 @@ namespace FolderPoll.Core
 
         private void HandleFolderLost()
         {
-            Log("\"" + _watcher.Path + "\" folder no longer exist.", true);
-            DetachWatcher();
+            Log("\"" + _poll.Folder + "\" folder no longer exist.", true);
+            lock(SyncRoot)
+            {
+                DetachWatcher();
+            }
             if(!_poll.FolderExistenceIntervalPolling)
             {
                 return;
@@ -230,11 +237,14 @@ namespace FolderPoll.Core
             {
                 return;
             }
-            DetachWatcher();
+            lock(SyncRoot)
+            {
+                DetachWatcher();
+                _disposed = true;
+            }
             _folderExistenceTimer?.Stop();
             _folderExistenceTimer?.Dispose();
             GC.SuppressFinalize(this);
-            _disposed = true;
         }
 
         private void DetachWatcher()

@@ -128,7 +128,8 @@ namespace FolderPoll.Core
 
         public string TargetSubfolderPath(string filePath, string targetFolder)
         {
-            string sourceSubfolders = Path.GetDirectoryName(filePath).ToLower().Replace(this.Poll.Folder.ToLower(), "");
+            string sourceFolder = Path.GetDirectoryName(filePath);
+            string sourceSubfolders = sourceFolder.StartsWith(this.Poll.Folder, StringComparison.OrdinalIgnoreCase) ? sourceFolder.Substring(this.Poll.Folder.Length) : sourceFolder;
             
             return Path.Combine(targetFolder, sourceSubfolders.TrimStart(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar));    
         }

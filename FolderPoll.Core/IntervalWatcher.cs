@@ -77,12 +77,16 @@ namespace FolderPoll.Core
                     "\" with \"" +
                     _filter +
                     "\" filter");
-                List<string> source = DiskOperationsManager.GetPolledItems(_poll,
-                                                                           _filter);
-                List<string> newFiles = source.Except(_knownFiles)
-                                              .ToList();
-                _knownFiles.Clear();
-                _knownFiles.AddRange(source);
+                List<string> newFiles;
+                lock(_knownFiles)
+                {
+                    List<string> source = DiskOperationsManager.GetPolledItems(_poll,
+                                                                               _filter);
+                    newFiles = source.Except(_knownFiles)
+                                     .ToList();
+                    _knownFiles.Clear();
+                    _knownFiles.AddRange(source);
+                }
                 Log(newFiles.Count +
                     $" new {FileWord(newFiles.Count)} found in \"" +
                     _poll.Folder +

@@ -74,7 +74,7 @@ namespace FolderPoll.Core
                         "WorkOut is not installed, instalation folder does not exist.");
                 }
 
-                var key = Registry.LocalMachine
+                using var key = Registry.LocalMachine
                     .OpenSubKey("SOFTWARE\\Classes\\TypeLib\\{99FB04C2-D116-11D4-8448-0050DAE00239}\\1.0\\0\\win32");
 
                 if (key == null)

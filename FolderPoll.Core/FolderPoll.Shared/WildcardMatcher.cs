@@ -97,7 +97,7 @@ namespace FolderPoll.Shared
                         exprChar = expression[exprOffset];
                         length = 1;
 
-                        if (destCount >= MatchesArraySize - 2)
+                        if (destCount >= currentMatches.Length - 2)
                         {
                             int newSize = currentMatches.Length * 2;
                             int[] grown = new int[newSize];
