@@ -210,7 +210,7 @@ namespace CastHelpers
             => !IsOperationChecked || !IsSpecifiedProtocolChecked || !string.IsNullOrEmpty(LaunchProtocolPath);
 
         private bool HasProtocolExtension()
-            => !IsOperationChecked || !IsSpecifiedProtocolChecked || System.Text.RegularExpressions.Regex.Match(LaunchProtocolPath, @"^(.)+\.assay-protocol+$").Success;
+            => !IsOperationChecked || !IsSpecifiedProtocolChecked || System.Text.RegularExpressions.Regex.Match(LaunchProtocolPath, @"^(.)+\.assay-protocol$").Success;
 
         private bool ValidateProtocolPath()
             => !IsOperationChecked || !IsSpecifiedProtocolChecked || IsFullPathOrFileName();

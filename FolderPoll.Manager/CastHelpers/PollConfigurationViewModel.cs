@@ -199,9 +199,10 @@ namespace CastHelpers
       set
       {
         FolderPoll.Core.Utilities.NormeRexFolderPollVariables.EncryptConfiguration = value;
+        bool isServiceRunning = false;
         try
         {
-          bool isServiceRunning = ((PollServiceManager.GetCurrentServiceStatus()) ==  ServiceStatus.Running);
+          isServiceRunning = ((PollServiceManager.GetCurrentServiceStatus()) ==  ServiceStatus.Running);
           if (isServiceRunning == true)
           {
             PollServiceManager.StopService();
@@ -219,6 +220,9 @@ namespace CastHelpers
         catch (Exception)
         {
           FolderPoll.Core.Utilities.NormeRexFolderPollVariables.EncryptConfiguration = !value;
+          RaisePropertyChanged(() => IsEncryptConfigurationRequired);
+          if (isServiceRunning)
+            PollServiceManager.StartService(FolderPollConfiguration.Path);
           NotificationService.Show("Failed to apply the updated configuration. Please review the changes or contact your administrator.",
                                    "Folder Poll",
                                    NotificationType.Error);

@@ -48,7 +48,7 @@ namespace CastHelpers
 					{
 						if(IsOperationChecked)
 							if(IsSpecifiedProtocolChecked)
-								return Regex.Match(LaunchProtocolPath, @"^(.)+\.apr+$").Success;
+								return Regex.Match(LaunchProtocolPath, @"^(.)+\.apr$").Success;
 
 						return true;
 					}),

@@ -52,6 +52,7 @@ namespace FolderPoll.Manager.Data
             {
                 _configuration.LogSpecified = true;
                 _configuration.Log = value;
+                HasChanges = true;
             }
         }
 
