@@ -85,6 +85,7 @@ namespace FolderPoll.WCF
 		public void Dispose()
 		{
 			_service?.Dispose();
+			_service = null;
 		}
 	}
 }
