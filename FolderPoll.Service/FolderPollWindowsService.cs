@@ -55,8 +55,9 @@ namespace FolderPoll.WindowsService
       }
       catch (Exception e)
       {
-        LogWriter.WriteLog("Folder Poll Windows Service failed to start due to an error: " + e);
+        LogWriter?.WriteLog("Folder Poll Windows Service failed to start due to an error: " + e);
         ServiceLogger.Write.Fatal("Folder Poll Windows Service failed to start due to an error: ", e);
+        throw;
       }
     }
 
