@@ -14,7 +14,7 @@ namespace App.Notifications
         [Flags]
         public enum ExtendedWindowStyles
         {
-            WsExNoActivate = 0x00000080
+            WsExNoActivate = 0x08000000
         }
 
         public enum WindowLongIndex
@@ -57,8 +57,8 @@ namespace App.Notifications
             return result;
         }
 
-        // this static method changes the Extended Window Style of a Window handle to TOOLWINDOW
-        // this ensures the window will not appear on the taskbar
+        // this static method changes the Extended Window Style of a Window handle to NOACTIVATE
+        // this ensures the window does not take the focus when it is shown or clicked
         public static void MakeWindowNoActivate(Window window)
         {
             var wndHelper = new WindowInteropHelper(window);

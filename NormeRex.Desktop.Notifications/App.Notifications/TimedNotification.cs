@@ -147,7 +147,7 @@ namespace App.Notifications
 
         /// <summary>
         /// Completes the notification with the given content.
-        /// Shows the popup again if it is closed, then hides it after the fade-out delay.
+        /// Shows the popup again if it is closed, then hides it after the fade-out delay, or at once when <paramref name="skipDelay"/> is set.
         /// </summary>
         public void Complete(
             string content = "",
@@ -162,6 +162,11 @@ namespace App.Notifications
             }
 
             IsCompleting = true;
+
+            if (skipDelay)
+            {
+                timer.Interval = NotificationHideDelayWithoutAnimationMinValueMs;
+            }
 
             if (Popup?.IsClosed ?? true)
             {
